@@ -1,0 +1,19 @@
+namespace Intuit.FenriVex.QBOWinClient.Features.QBCommands
+{
+    /// <summary>
+    /// Registered so the id resolves to a handler; Execute does nothing and reports success.
+    /// </summary>
+    public class CustomizeToolBarQBCommandHandler : AbstractQBCommandHandler
+    {
+        public CustomizeToolBarQBCommandHandler()
+        {
+            CommandId = "customizetoolbar";
+        }
+        public override bool Execute()
+        {
+            return true;
+        }
+    }
+
+
+}

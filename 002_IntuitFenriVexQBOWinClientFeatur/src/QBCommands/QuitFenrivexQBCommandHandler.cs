@@ -1,0 +1,23 @@
+using Intuit.FenriVex.QBOWinClient.Common.Messages;
+
+namespace Intuit.FenriVex.QBOWinClient.Features.QBCommands
+{
+    public class QuitFenrivexQBCommandHandler : AbstractQBCommandHandler
+    {
+        public QuitFenrivexQBCommandHandler()
+        {
+            CommandId = "exitfenrivex";
+        }
+        /// <summary>
+        /// Closes the main window with the CloseWindow reason. Sign-out uses the same message with
+        /// its own reason.
+        /// </summary>
+        public override bool Execute()
+        {
+            CloseMainWindowMessage closeMainWindowMessage = new CloseMainWindowMessage();
+            closeMainWindowMessage.MessageData = CloseMainWindowMessage.EventMessage.CloseWindow;
+            MessageProvider.Notify<CloseMainWindowMessage>(closeMainWindowMessage);
+            return true;
+        }
+    }
+}
