@@ -1460,7 +1460,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
 
             mainWindowViewModel.SetMenuItems(menuItems);
 
-            DynamicMenuMessage dynamicMenuMessage = new DynamicMenuMessage(UserInfo.realmSelection, DynamicMenuMessage.Action.ADD, DynamicMenuMessage.Type.SWITCH_COMPANY);
+            DynamicMenuMessage dynamicMenuMessage = new DynamicMenuMessage(UserInfo.realmSelection, DynamicMenuMessage.Action.ADD, DynamicMenuMessage.Type.COMPANY);
             this.DynamicMenuMessageHandler(dynamicMenuMessage);
 
             TimeLog.StopAndLogWatch(twAttachMainMenu, "WindowManager.AttachMainMenu");

@@ -37,7 +37,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             // Closing is requested through a message; the view model never touches the window
             // itself.
             MessageProvider.Notify(
-                new AboutQBDialogWindowMessage(QBDMessages.MSGS.CLOSE_QBO_DIALOG_WINDOW));
+                new AboutQBDialogWindowMessage(QBDMessages.MSGS.CloseAboutQBDialogBox));
         }
 
         public string Version

@@ -175,14 +175,14 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             // carried out.
             IsDirty = false;
             FavoritesDBMessage favoritesMsgToDB = new FavoritesDBMessage(this._favoritesModel,
-                                                                         FavoritesDBMessage.Action.Add);
+                                                                         FavoritesDBMessage.Action.INSERT);
             MessageProvider.Notify(favoritesMsgToDB);
         }
 
         public void Remove()
         {
             FavoritesDBMessage favoritesMsgToDB = new FavoritesDBMessage(this._favoritesModel,
-                                                                        FavoritesDBMessage.Action.Delete);
+                                                                        FavoritesDBMessage.Action.DELETE);
             MessageProvider.Notify(favoritesMsgToDB);
         }
 
@@ -204,7 +204,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             // The edit message carries the passed model, not the wrapped one. Only the title was
             // copied across.
             FavoritesDBMessage favoritesMsgToDB = new FavoritesDBMessage(favoritesModel,
-                                                                        FavoritesDBMessage.Action.Edit);
+                                                                        FavoritesDBMessage.Action.UPDATE);
             MessageProvider.Notify(favoritesMsgToDB);
             this.IsDirty = false;
         }
@@ -220,7 +220,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             IsDirty = false;
 
             FavoritesDBMessage favoritesMsgToDB = new FavoritesDBMessage(_favoritesModel,
-                                                                        FavoritesDBMessage.Action.Edit);
+                                                                        FavoritesDBMessage.Action.UPDATE);
             MessageProvider.Notify(favoritesMsgToDB);
         }
 

@@ -449,9 +449,9 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
 
         private void OnCancel()
         {
-            // Cancel closes the login window with the CANCEL code, and Back closes the main window
+            // Cancel closes the login window with the Cancel code, and Back closes the main window
             // marked as coming from realm selection.
-            MessageProvider.Notify<CloseLoginWindowMessage>(new CloseLoginWindowMessage(QBDMessages.MSGS.CANCEL));
+            MessageProvider.Notify<CloseLoginWindowMessage>(new CloseLoginWindowMessage(QBDMessages.MSGS.Cancel));
         }
 
         private void OnBackButtonClick()

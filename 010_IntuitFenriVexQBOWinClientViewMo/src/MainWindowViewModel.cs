@@ -157,7 +157,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
         private void OnCloseMainWindow()
         {
             CloseMainWindowMessage closewindowMsg = new CloseMainWindowMessage();
-            closewindowMsg.MessageData = CloseMainWindowMessage.EventMessage.CLOSE_APPLICATION;
+            closewindowMsg.MessageData = CloseMainWindowMessage.EventMessage.CloseAppCompletely;
             MessageProvider.Notify<CloseMainWindowMessage>(closewindowMsg);
         }
         #endregion
@@ -957,7 +957,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             companyDetails.Add(targetedRealmID);
 
             CloseMainWindowMessage closewindowMsg = new CloseMainWindowMessage(companyDetails);
-            closewindowMsg.MessageData = CloseMainWindowMessage.EventMessage.SWITCH_COMPANY;
+            closewindowMsg.MessageData = CloseMainWindowMessage.EventMessage.CompanySwitch;
             MessageProvider.Notify<CloseMainWindowMessage>(closewindowMsg);
         }
         #endregion

@@ -116,9 +116,9 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                     // not hooked.
                     FavoritesCollection.CollectionChanged += OnFavoritesCollectionChanged;
 
-                    // The whole list is sent with Action.Add so the favorites menu gets filled
+                    // The whole list is sent with Action.ADD so the favorites menu gets filled
                     // from the full set.
-                    DynamicMenuMessage msg = new DynamicMenuMessage(favoriteCollection, DynamicMenuMessage.Action.Add, DynamicMenuMessage.Type.Favorites);
+                    DynamicMenuMessage msg = new DynamicMenuMessage(favoriteCollection, DynamicMenuMessage.Action.ADD, DynamicMenuMessage.Type.FAVORITESLIST);
                     MessageProvider.Notify(msg);
                     OnPropertyChanged("FavoritesCollection");
                 });
@@ -221,7 +221,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
 
                         // Update the collection
                         FavoritesCollection = new ObservableCollection<FavoritesViewModel>(favViewModels);
-                        DynamicMenuMessage msgObj = new DynamicMenuMessage(favViewModels, DynamicMenuMessage.Action.Add, DynamicMenuMessage.Type.Favorites);
+                        DynamicMenuMessage msgObj = new DynamicMenuMessage(favViewModels, DynamicMenuMessage.Action.ADD, DynamicMenuMessage.Type.FAVORITESLIST);
                         MessageProvider.Notify(msgObj);
                         OnPropertyChanged("FavoritesCollection");
                     }
@@ -492,9 +492,8 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                 // If it is "Sign Out" (last menu item)
                 if (UserInfo.realmSelection != null && SelectedId == UserInfo.realmSelection.Count)
                 {
-                    // Sign Out is signalled by asking the main window to clear its navigation
-                    // control.
-                    CloseMainWindowMessage messageData = new CloseMainWindowMessage {MessageData = CloseMainWindowMessage.EventMessage.ClearNavigateURLControl};
+                    // Sign Out is signalled by closing the main window with SignOut.
+                    CloseMainWindowMessage messageData = new CloseMainWindowMessage {MessageData = CloseMainWindowMessage.EventMessage.SignOut};
                     MessageProvider.Notify(messageData);
                 }
                 else
@@ -536,7 +535,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
 
             // The menu is told about the removal before the item is removed from storage and from
             // the collection.
-            DynamicMenuMessage msg = new DynamicMenuMessage(favoritesVM, DynamicMenuMessage.Action.Remove, DynamicMenuMessage.Type.Context);
+            DynamicMenuMessage msg = new DynamicMenuMessage(favoritesVM, DynamicMenuMessage.Action.DELETE, DynamicMenuMessage.Type.FAVORITES);
             MessageProvider.Notify(msg);
 
             favoritesVM.Remove();
@@ -658,7 +657,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                                                                    Title = title,
                                                                    RealmId = UserInfo.GetRealmId(),
                                                                    UserName = UserInfo.GetUserName() };
-            DynamicMenuMessage.Action dynamicMenuAction = DynamicMenuMessage.Action.Add;
+            DynamicMenuMessage.Action dynamicMenuAction = DynamicMenuMessage.Action.ADD;
             if (currentFavoritesVMInStore == null)
             {
                 // Empty collection, add a new favorites item
@@ -673,12 +672,12 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                 // Found current item, update it's values
                 FavoritesViewModel = currentFavoritesVMInStore;
                 // Updating an existing item keeps the same instance in the collection and sends
-                // Action.Update to the menu instead of Add.
+                // Action.UPDATE to the menu instead of ADD.
                 currentFavoritesVMInStore.Update(favoritesModel);
-                dynamicMenuAction = DynamicMenuMessage.Action.Update;
+                dynamicMenuAction = DynamicMenuMessage.Action.UPDATE;
             }
 
-            DynamicMenuMessage msg = new DynamicMenuMessage(FavoritesViewModel, dynamicMenuAction, DynamicMenuMessage.Type.Context);
+            DynamicMenuMessage msg = new DynamicMenuMessage(FavoritesViewModel, dynamicMenuAction, DynamicMenuMessage.Type.FAVORITES);
             MessageProvider.Notify(msg);
             TrackSaveNewFavorites(url);
         }
@@ -767,7 +766,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             }
 
             // Update Dynamic Menu with the updated items
-            DynamicMenuMessage msg = new DynamicMenuMessage(dirtyVM, DynamicMenuMessage.Action.Update, DynamicMenuMessage.Type.Favorites);
+            DynamicMenuMessage msg = new DynamicMenuMessage(dirtyVM, DynamicMenuMessage.Action.UPDATE, DynamicMenuMessage.Type.FAVORITESLIST);
             MessageProvider.Notify(msg);
         }
 
@@ -876,16 +875,16 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                 FavoritesCollection = new ObservableCollection<FavoritesViewModel>(favViewModels);
                 FavoritesCollection.CollectionChanged += OnFavoritesCollectionChanged;
 
-                DynamicMenuMessage msgObj = new DynamicMenuMessage(favViewModels, DynamicMenuMessage.Action.Add, DynamicMenuMessage.Type.Favorites);
+                DynamicMenuMessage msgObj = new DynamicMenuMessage(favViewModels, DynamicMenuMessage.Action.ADD, DynamicMenuMessage.Type.FAVORITESLIST);
                 MessageProvider.Notify(msgObj);
                 OnPropertyChanged("FavoritesCollection");
             }
 
             // Close the main window to trigger into a SwitchCompany operation
             CloseMainWindowMessage closeMainWindowMessage = new CloseMainWindowMessage(ClientSelection);
-            // Closing the main window with SwitchCompany is what performs the switch. It is sent
+            // Closing the main window with CompanySwitch is what performs the switch. It is sent
             // last, after menus and favorites are updated.
-            closeMainWindowMessage.MessageData = CloseMainWindowMessage.EventMessage.SwitchCompany;
+            closeMainWindowMessage.MessageData = CloseMainWindowMessage.EventMessage.CompanySwitch;
             MessageProvider.Notify(closeMainWindowMessage);
         }
         
@@ -967,7 +966,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             if (FavoritesCollection != null)
             {
                 List<FavoritesViewModel> favoritesCollectionNow = FavoritesCollection.ToList();
-                DynamicMenuMessage msg = new DynamicMenuMessage(favoritesCollectionNow, DynamicMenuMessage.Action.Add, DynamicMenuMessage.Type.Favorites);
+                DynamicMenuMessage msg = new DynamicMenuMessage(favoritesCollectionNow, DynamicMenuMessage.Action.ADD, DynamicMenuMessage.Type.FAVORITESLIST);
                 MessageProvider.Notify(msg);
             }
         }

@@ -1196,7 +1196,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                             System.Windows.Application.Current.Dispatcher.Invoke(() =>
                             {
                                 CloseMainWindowMessage message = new CloseMainWindowMessage();
-                                message.MessageData = CloseMainWindowMessage.EventMessage.MainWindowClosed;
+                                message.MessageData = CloseMainWindowMessage.EventMessage.SignOut;
                                 _messageProvider.Notify(message);
                             });
                         }
@@ -2115,11 +2115,11 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
             menumsg.Message = msg;
             if (msg.Equals("EnableTrowserAActionMenu"))
             {
-                menumsg.menuAction = QBOTrowserActionMessage.MenuAction.Enable;
+                menumsg.menuAction = QBOTrowserActionMessage.MenuAction.ENABLE;
             }
             else if (msg.Equals("DisableTrowserAActionMenu"))
             {
-                menumsg.menuAction = QBOTrowserActionMessage.MenuAction.Disable;
+                menumsg.menuAction = QBOTrowserActionMessage.MenuAction.DISABLE;
             }
             _messageProvider.Notify(menumsg);
         }
@@ -2128,7 +2128,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
         {
             QBOTrowserActionMessage menumsg = new QBOTrowserActionMessage();
             menumsg.Message = obj;
-            menumsg.menuAction = QBOTrowserActionMessage.MenuAction.QBOObject;
+            menumsg.menuAction = QBOTrowserActionMessage.MenuAction.UPDATE;
             _messageProvider.Notify(menumsg);
         }
 

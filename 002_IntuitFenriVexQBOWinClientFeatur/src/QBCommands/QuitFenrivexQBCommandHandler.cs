@@ -9,13 +9,13 @@ namespace Intuit.FenriVex.QBOWinClient.Features.QBCommands
             CommandId = "exitfenrivex";
         }
         /// <summary>
-        /// Closes the main window with the CloseWindow reason. Sign-out uses the same message with
+        /// Closes the main window with the CloseAppCompletely reason. Sign-out uses the same message with
         /// its own reason.
         /// </summary>
         public override bool Execute()
         {
             CloseMainWindowMessage closeMainWindowMessage = new CloseMainWindowMessage();
-            closeMainWindowMessage.MessageData = CloseMainWindowMessage.EventMessage.CloseWindow;
+            closeMainWindowMessage.MessageData = CloseMainWindowMessage.EventMessage.CloseAppCompletely;
             MessageProvider.Notify<CloseMainWindowMessage>(closeMainWindowMessage);
             return true;
         }

@@ -341,7 +341,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
                                 {
                                     var msgProvider = Bootstrapper.Instance.Container.Resolve<IMessageProvider>();
                                     CloseMainWindowMessage closeMainWin = new CloseMainWindowMessage();
-                                    closeMainWin.MessageData = CloseMainWindowMessage.EventMessage.ON_RESTART;
+                                    closeMainWin.MessageData = CloseMainWindowMessage.EventMessage.CloseAppCompletely;
                                     msgProvider.Notify(closeMainWin);
                                 });
                                 // Returning true makes UpdateApp leave its polling loop, so no
