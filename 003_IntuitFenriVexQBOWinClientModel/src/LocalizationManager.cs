@@ -11,7 +11,7 @@ namespace Intuit.FenriVex.QBOWinClient.Model
     using Common;
     using Common.Logging;
     using Common.Utility;
-    using Common.LocaleResources;
+    using static Common.LocaleResources;
 
     /// <summary>
     /// Fills Strings from a base JSON file, then overlays locale-specific values on top of it.

@@ -3,7 +3,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
     using System;
     using Common.ExceptionHandler;
     using Intuit.FenriVex.QBOWinClient.Common.ExceptionHandler;
-    using global::Intuit.FenriVex.QBOWinClient.Common.ExceptionHandler.ExceptionDataConstants;
+    using static global::Intuit.FenriVex.QBOWinClient.Common.ExceptionHandler.ExceptionDataConstants;
 
     /// <summary>
     /// Wrapper class that provides methods to handle Exceptions thrown from BrowserWindow, QBMessageProvider or QBRequestProvider

@@ -53,12 +53,13 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                     commandLine.AppendSwitch("no-proxy-server");
                 }
 
-                // Scaling switches are added only for the two high DPI cases; any other DPI result
+                // Scaling switches are added only for the high DPI cases; any other DPI result
                 // leaves scaling to CEF defaults.
                 switch (UtilityMethods.GetSystemDPI())
                 {
-                    case UtilityMethods.SystemDPI.MORE_THAN_96:
-                    case UtilityMethods.SystemDPI.EQUAL_TO_144:
+                    case UtilityMethods.SystemDPI.Percent125:
+                    case UtilityMethods.SystemDPI.Percent150:
+                    case UtilityMethods.SystemDPI.Percent200:
                         {
                             commandLine.AppendSwitch("--high-dpi-support");
                             commandLine.AppendSwitch("--force-device-scale-factor");

@@ -1,6 +1,6 @@
 using System;
 using Intuit.FenriVex.QBOWinClient.Common.ExceptionHandler;
-using Intuit.FenriVex.QBOWinClient.Common.ExceptionHandler.ExceptionDataConstants;
+using static Intuit.FenriVex.QBOWinClient.Common.ExceptionHandler.ExceptionDataConstants;
 
 namespace QBOWinsubproc
 {

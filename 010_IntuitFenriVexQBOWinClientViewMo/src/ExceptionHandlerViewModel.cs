@@ -13,12 +13,12 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
         /// <param name="className"></param>
         public static void HandleViewModelException(Exception ex, string className)
         {
-            // A fresh details object is passed by ref; the handler may fill it in, and the result
+            // A fresh details object is passed out; the handler fills it in, and the result
             // is discarded here.
             ExceptionDataConstants.ExceptionDetails eDetails = new ExceptionDataConstants.ExceptionDetails();
             // Logs and reports the exception under the VIEWMODEL module, tagged with the caller's
             // class name.
-            HandleException(ex, className, ExceptionDataConstants.ExceptionReportingModule.VIEWMODEL, ref eDetails);
+            HandleException(ex, className, ExceptionDataConstants.ExceptionReportingModule.VIEWMODEL, out eDetails);
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using Intuit.FenriVex.QBOWinClient.Common;
 using Intuit.FenriVex.QBOWinClient.Common.Interfaces;
-using Intuit.FenriVex.QBOWinClient.Common.LocaleResources;
+using static Intuit.FenriVex.QBOWinClient.Common.LocaleResources;
 using Intuit.FenriVex.QBOWinClient.Common.Messages;
 using Intuit.FenriVex.QBOWinClient.ViewModel.Interfaces;
 using System.Windows.Input;

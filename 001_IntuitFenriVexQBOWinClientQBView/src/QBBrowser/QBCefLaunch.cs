@@ -2477,7 +2477,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
         {
             string that = "QBCefLaunch";
             ExceptionDataConstants.ExceptionDetails exceptionType = default(ExceptionDataConstants.ExceptionDetails);
-            ExceptionHandlerBase.HandleException(ex, that, ExceptionDataConstants.ExceptionReportingModule.HydrationWindow, ref exceptionType);
+            ExceptionHandlerBase.HandleException(ex, that, ExceptionDataConstants.ExceptionReportingModule.HydrationWindow, out exceptionType);
             // Only connectivity and unknown errors hide the shell and show a message. Other
             // actions are left to the base handler.
             switch (exceptionType.action)

@@ -10,13 +10,13 @@ namespace Intuit.FenriVex.QBOWinClient.Features.Analytics
     {
         /// <summary>
         /// Routes an analytics failure to the shared handler tagged with the analytics module. The
-        /// details struct starts at its default value and is passed by ref for the handler to fill;
+        /// details struct starts at its default value and is passed out for the handler to fill;
         /// callers then carry on without rethrowing.
         /// </summary>
         public static void HandleAnalyticsException(Exception ex, string className)
         {
             ExceptionDataConstants.ExceptionDetails exceptionDetails = default(ExceptionDataConstants.ExceptionDetails);
-            ExceptionHandlerBase.HandleException(ex, className, ExceptionDataConstants.ExceptionReportingModule.AnalyticsModule, ref exceptionDetails);
+            ExceptionHandlerBase.HandleException(ex, className, ExceptionDataConstants.ExceptionReportingModule.AnalyticsModule, out exceptionDetails);
         }
     }
 }

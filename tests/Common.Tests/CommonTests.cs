@@ -1,0 +1,57 @@
+using System;
+using System.Net;
+using System.Threading.Tasks;
+using Intuit.FenriVex.QBOWinClient.Common.Constants;
+using Intuit.FenriVex.QBOWinClient.Common.ExceptionHandler;
+using Intuit.FenriVex.QBOWinClient.Common.Utility;
+using Xunit;
+
+namespace QBOWinClient.Tests
+{
+    public class CommonTests
+    {
+        // update.json and config.json are trusted only when the checksum they carry matches them.
+        [Fact]
+        public void Checksum_AcceptsJsonMatchingItsChecksum_AndRefusesAChangedOne()
+        {
+            string unsigned = "{\"UpdateInfo\": {\"Version\": \"1.2.3.4\", \"Checksum\": \"\"}}";
+            string signed = unsigned.Replace("\"Checksum\": \"\"", "\"Checksum\": \"" + Checksum.GetChecksum(unsigned) + "\"");
+
+            Assert.True(Checksum.GenerateChecksumFromJsonContent(signed).IsChecksumOk);
+            Assert.False(Checksum.GenerateChecksumFromJsonContent(signed.Replace("1.2.3.4", "9.2.3.4")).IsChecksumOk);
+        }
+
+        // The default section of config.json may repeat a key published before it.
+        [Fact]
+        public void URLConfig_AddToMap_RepeatedKeyTakesTheLastValue()
+        {
+            URLConfig.AddToMap("QBA_COMPANY_ID_KEY", "companyid");
+            URLConfig.AddToMap("QBA_COMPANY_ID_KEY", "realmid");
+
+            Assert.Equal("realmid", URLConfig.GetUrl("QBA_COMPANY_ID_KEY"));
+        }
+
+        // Cache writers make a new StringLock per call; the lock must still hold across them.
+        [Fact]
+        public void StringLock_SameKeyFromAnotherInstance_WaitsForTheRelease()
+        {
+            IDisposable first = new StringLock().AcquireLock("cachefile");
+            Task second = Task.Run(() => new StringLock().AcquireLock("cachefile").Dispose());
+
+            Assert.False(second.Wait(300));
+            first.Dispose();
+            Assert.True(second.Wait(5000));
+        }
+
+        // A network failure during hydration must come back as a connectivity issue.
+        [Fact]
+        public void HandleException_NetworkFailure_GivesConnectivityIssue()
+        {
+            ExceptionDataConstants.ExceptionDetails details;
+            ExceptionHandlerBase.HandleException(new AggregateException(new WebException("unreachable")), "CommonTests",
+                ExceptionDataConstants.ExceptionReportingModule.HydrationWindow, out details);
+
+            Assert.Equal(ExceptionDataConstants.ExceptionAction.CONNECTIVITYISSUE, details.action);
+        }
+    }
+}
