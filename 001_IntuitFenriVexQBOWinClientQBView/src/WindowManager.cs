@@ -14,7 +14,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using Intuit.BizLogic.Authentication;
+using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.BizLogic.Security;
 using Intuit.FenriVex.QBOWinClient.Common;

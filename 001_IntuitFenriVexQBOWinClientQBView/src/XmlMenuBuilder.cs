@@ -10,7 +10,7 @@ using Intuit.FenriVex.QBOWinClient.Common.Utility;
 using Intuit.FenriVex.QBOWinClient.Model.DllReference;
 using Intuit.FenriVex.QBOWinClient.QBView.Interfaces;
 using System.Reflection;
-using Intuit.BizLogic.Authentication;
+using Intuit.FenriVex.BizLogic.Authentication;
 using System.Configuration;
 using Intuit.FenriVex.BizLogic.Security;
 using Intuit.FenriVex.QBOWinClient.Features.QBCommands;

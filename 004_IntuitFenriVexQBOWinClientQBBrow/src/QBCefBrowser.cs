@@ -1,6 +1,6 @@
 namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
 {
-    using global::Intuit.BizLogic.Authentication;
+    using global::Intuit.FenriVex.BizLogic.Authentication;
     using global::Intuit.FenriVex.QBOWinClient.Common;
     using global::Intuit.FenriVex.QBOWinClient.Common.Logging;
     using global::Intuit.FenriVex.QBOWinClient.Common.Utility;

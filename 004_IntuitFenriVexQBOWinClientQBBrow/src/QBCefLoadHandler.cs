@@ -1,6 +1,6 @@
 namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
 {
-    using Intuit.BizLogic.Authentication;
+    using Intuit.FenriVex.BizLogic.Authentication;
     using Intuit.FenriVex.QBOWinClient.Common.Messages;
     using Intuit.FenriVex.QBOWinClient.Features.QBNotification;
     using System.Windows;

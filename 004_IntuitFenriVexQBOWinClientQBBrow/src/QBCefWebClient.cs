@@ -8,7 +8,7 @@ using Intuit.FenriVex.QBOWinClient.Common.Logging;
 using Intuit.FenriVex.QBOWinClient.Common.Messages;
 using Intuit.FenriVex.QBOWinClient.Features.QBNotification;
 using Xilium.CefGlue;
-using Intuit.BizLogic.Authentication;
+using Intuit.FenriVex.BizLogic.Authentication;
 namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
 {
     /// <summary>

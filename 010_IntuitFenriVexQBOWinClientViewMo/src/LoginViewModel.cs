@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Windows;
 using System.Windows.Input;
-using Intuit.BizLogic.Authentication;
+using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.QBOWinClient.Common;
 using Intuit.FenriVex.QBOWinClient.Common.Interfaces;

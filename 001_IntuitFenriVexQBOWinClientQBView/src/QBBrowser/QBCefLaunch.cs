@@ -6,7 +6,7 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Interop;
-using Intuit.BizLogic.Authentication;
+using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.QBOWinClient.Common;
 using Intuit.FenriVex.QBOWinClient.Common.Constants;

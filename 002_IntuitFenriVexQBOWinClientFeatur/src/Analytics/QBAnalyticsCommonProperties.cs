@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.VisualBasic.Devices;
 using Intuit.FenriVex.QBOWinClient.Common.Utility;
-using Intuit.BizLogic.Authentication;
+using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.QBOWinClient.Common.Logging;
 
 namespace Intuit.FenriVex.QBOWinClient.Features.Analytics

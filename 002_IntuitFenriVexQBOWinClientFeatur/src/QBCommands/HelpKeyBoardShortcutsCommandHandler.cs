@@ -1,6 +1,6 @@
 using System;
 using Intuit.FenriVex.QBOWinClient.Common.Utility;
-using Intuit.BizLogic.Authentication;
+using Intuit.FenriVex.BizLogic.Authentication;
 namespace Intuit.FenriVex.QBOWinClient.Features.QBCommands
 {
     public class HelpKeyBoardShortcutsCommandHandler : AbstractQBCommandHandler

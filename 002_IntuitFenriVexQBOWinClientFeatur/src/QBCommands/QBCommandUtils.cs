@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using Intuit.FenriVex.QBOWinClient.Common.Utility;
 using System.Windows.Input;
-using Intuit.BizLogic.Authentication;
+using Intuit.FenriVex.BizLogic.Authentication;
 using System.Configuration;
 
 namespace Intuit.FenriVex.QBOWinClient.Features.QBCommands

@@ -1,4 +1,4 @@
-using Intuit.BizLogic.Authentication;
+using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.QBOWinClient.Common.Messages;
 
 namespace Intuit.FenriVex.QBOWinClient.Features.QBCommands

@@ -1,5 +1,5 @@
 using System;
-using Intuit.BizLogic.Authentication;
+using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.QBOWinClient.Common.Utility;
 
 namespace Intuit.FenriVex.QBOWinClient.Features.QBCommands

@@ -20,7 +20,7 @@ namespace Intuit.FenriVex.QBOWinClient.CrashReporter
         {
             // The userEMail argument is ignored; the value comes from the signed-in user name,
             // which can be null.
-            this.UserEMail = Intuit.BizLogic.Authentication.UserInfo.GetUserName();
+            this.UserEMail = Intuit.FenriVex.BizLogic.Authentication.UserInfo.GetUserName();
             this.UserComments = userComments;
         }
 
