@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Text;
 using System.Xml;
@@ -11,6 +12,12 @@ namespace Intuit.FenriVex.CrashReporter.UploadCrash
     // This Class is responsible for Connecting to Intuit Crash Reporting Servers.
     public class UploadCrashtoVOCSite
     {
+        // The crash site address; the appSettings key CrashReportUrl can point it elsewhere.
+        private static string CrashSiteUrl
+        {
+            get { return ConfigurationManager.AppSettings["CrashReportUrl"] ?? "https://sfloop.example/j/sfloop"; }
+        }
+
         /// <summary>
         /// Returns the report id from the first request, or an empty string when either POST
         /// answers with a status other than OK; most other failures are caught and print to the
@@ -46,7 +53,7 @@ namespace Intuit.FenriVex.CrashReporter.UploadCrash
                 // The request body is ASCII, so any non-ASCII character in crashCode or the
                 // timestamp is sent as a question mark.
                 byte[] headerBytes = asciiCoding.GetBytes(uploadData);
-                Uri headerUri = new Uri("https://sfloop.example/j/sfloop");               
+                Uri headerUri = new Uri(CrashSiteUrl);               
 
                 HttpWebRequest requestHeader = (HttpWebRequest)WebRequest.Create(headerUri.ToString());
                 requestHeader.Method = "POST";
@@ -109,7 +116,7 @@ namespace Intuit.FenriVex.CrashReporter.UploadCrash
                 
 
                 // Prepare to connect to vizer                 
-                Uri headerUrii = new Uri("https://sfloop.example/j/sfloop?reportid=" + sbnErrorId);
+                Uri headerUrii = new Uri(CrashSiteUrl + "?reportid=" + sbnErrorId);
                 // The dump goes to the same endpoint, tied to the first request by the reportid
                 // query value.
                 HttpWebRequest requestHeaderr = (HttpWebRequest)WebRequest.Create(headerUrii.ToString());

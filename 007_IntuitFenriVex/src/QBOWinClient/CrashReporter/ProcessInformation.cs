@@ -21,9 +21,7 @@ namespace Intuit.FenriVex.QBOWinClient.CrashReporter
                 Process curProcess = Process.GetCurrentProcess();
                 procData.HandleCount = curProcess.HandleCount.ToString();
                 procData.ProcessName = curProcess.ProcessName;
-                // StartInfo is only filled for processes started through Process.Start, so for the
-                // current process this is usually empty.
-                procData.StartUpInfo = curProcess.StartInfo.Arguments;
+                procData.StartUpInfo = Environment.CommandLine;
                 procData.StartTime = curProcess.StartTime.ToString();
                 procData.TotalProcessorTime = curProcess.TotalProcessorTime.ToString();
 
