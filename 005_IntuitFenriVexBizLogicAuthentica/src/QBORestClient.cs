@@ -186,9 +186,10 @@ namespace Intuit.FenriVex.BizLogic.Authentication
             {
                 logService.Error("QBORest::GetRealmListOAuth2(), Get realm list call failed, status code: " + resp.StatusCode.ToString());
 
-                // Any non-success status is reported as Unknown, replacing whatever the parser
-                // set, and the content is returned empty.
-                respMessage.oauthProbVal = QBORestClientHttpResponseMessage.OauthProblem.Unknown;
+                // A non-success status the parser found no problem in is reported as Unknown, and
+                // the content is returned empty.
+                if (respMessage.oauthProbVal == QBORestClientHttpResponseMessage.OauthProblem.AllOk)
+                    respMessage.oauthProbVal = QBORestClientHttpResponseMessage.OauthProblem.Unknown;
                 respMessage.IsStatusCodeSuccess = false;
 
                 return new Tuple<QBORestClientHttpResponseMessage, string>(respMessage, string.Empty);
@@ -244,7 +245,7 @@ namespace Intuit.FenriVex.BizLogic.Authentication
                 }
 
                 CookieCollection cookieCollection = null;
-            HttpResponseMessage resp = new HttpResponseMessage();
+            HttpResponseMessage resp = new HttpResponseMessage(HttpStatusCode.ServiceUnavailable);
             CookieContainer cookieContainer = null;
             QBORestClientHttpResponseMessage respMessage = null;
             // The handler stores the cookies from the hydrate reply, including those set along
@@ -270,9 +271,8 @@ namespace Intuit.FenriVex.BizLogic.Authentication
             }
             catch (Exception ex)
             {
-                // After a send failure resp is still the empty placeholder with status OK, so the
-                // throw happens only if that status reads as failed; otherwise the exception is
-                // kept and returned.
+                // After a send failure resp is still the placeholder, whose failed status makes
+                // the exception go on to the caller.
                 respMessage = new QBORestClientHttpResponseMessage(resp, QBORestClientHttpResponseMessage.MethodName.Hydrate);
                 if (respMessage.IsStatusCodeSuccess == false)
                 {

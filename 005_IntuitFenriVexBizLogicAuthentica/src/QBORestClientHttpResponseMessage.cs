@@ -74,9 +74,9 @@ namespace Intuit.FenriVex.BizLogic.Authentication
                     }
                     else
                     {
-                        // This length comes from the number of pieces, not from the piece's own
-                        // text.
-                        errorPart = authHeaderParts[2].Substring(1, authHeaderParts.Length - 1); 
+                        // With no comma the piece is the last value, so its own length less the
+                        // two quotes is taken.
+                        errorPart = authHeaderParts[2].Substring(1, authHeaderParts[2].Length - 2); 
                     }
 
                 }

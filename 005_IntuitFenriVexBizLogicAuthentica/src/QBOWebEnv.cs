@@ -16,6 +16,12 @@ namespace Intuit.FenriVex.BizLogic.Authentication
         public string AppTokenProd { get; set; }
 
         /// <summary>
+        /// The QboV3Host app setting: when set, QBOV3Host gives it in place of the host named
+        /// below (it points the client at a local stand-in of the service).
+        /// </summary>
+        public static string QBOV3HostSetting = System.Configuration.ConfigurationManager.AppSettings["QboV3Host"];
+
+        /// <summary>
         /// Golden and Prod use the production token; every other environment, including any value
         /// the host switches do not list, gets the dev token.
         /// </summary>
@@ -134,7 +140,7 @@ namespace Intuit.FenriVex.BizLogic.Authentication
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
-                return qboV3HostUrl;
+                return QBOV3HostSetting ?? qboV3HostUrl;
             }
         }
 	}
