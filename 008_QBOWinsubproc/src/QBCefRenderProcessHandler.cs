@@ -50,7 +50,7 @@ namespace QBOWinsubproc
                 string requestJS = "QBO_EMBEDDED_CALLBACKS['" + callbackName + "'].data();";
                 logService.Debug("QBCefRenderProcessHandler::OnBeforeNavigation(), The JS request made to QBO is" + requestJS);
                 bool retBool = browser.GetMainFrame().V8Context.TryEval(requestJS, out returninformation, out exx);
-                string retString = returninformation.GetStringValue();
+                string retString = retBool ? returninformation.GetStringValue() : null;
                 logService.Debug("QBCefRenderProcessHandler::OnBeforeNavigation(), JS response for the request is" + retString);
 
                 // The data string becomes the process-message name sent to the host, then the page
@@ -62,7 +62,7 @@ namespace QBOWinsubproc
                     string successMessage = "QBO_EMBEDDED_CALLBACKS['" + callbackName + "'].success(\"success\");";
                     logService.Debug("QBCefRenderProcessHandler::OnBeforeNavigation(), The JS sucess message sent is" + successMessage);
                     bool retBool1 = browser.GetMainFrame().V8Context.TryEval(successMessage, out returninformation, out exx);
-                    string retString1 = returninformation.GetStringValue();
+                    string retString1 = retBool1 ? returninformation.GetStringValue() : null;
                     if ((retBool1 && retString1 != null))
                     {
                         logService.Debug("QBCefRenderProcessHandler::OnBeforeNavigation(), The success reponse is" + retString1);
@@ -432,7 +432,7 @@ namespace QBOWinsubproc
                         string javascriptToExecute = "qbo.embeddedController.contentTitle(false)";
                         // An empty or failed title is not sent back to the host.
                         ExecuteJavaScript(browser, javascriptToExecute, out returninformation, out exx);
-                        string retString = returninformation.GetStringValue();
+                        string retString = returninformation != null ? returninformation.GetStringValue() : null;
                         if (String.IsNullOrEmpty(retString))
                             break;
                         CefProcessMessage contnetTitleMessage = CefProcessMessage.Create("contentTitle");
@@ -558,7 +558,7 @@ namespace QBOWinsubproc
                         {
                             string javaScript = "qbo.embeddedController.canHandleAction('" + actions[i] + "')";
                             ExecuteJavaScript(browser, javaScript, out  returninformation, out  exx);
-                            result = returninformation.GetBoolValue();
+                            result = returninformation != null && returninformation.GetBoolValue();
                             message1.Arguments.SetBool(i, result);
                         }
                         browser.SendProcessMessage(CefProcessId.Browser, message1);
@@ -595,7 +595,7 @@ namespace QBOWinsubproc
 	                            qbo.embeddedController.temp = a;
 	                            try
 	                            {
-		                            if(typeof(qbo.embeddedController.isActiveViewDirty) === 'function' &&  typeof(qbo.embeddedController.isLoading === 'function'))
+		                            if(typeof(qbo.embeddedController.isActiveViewDirty) === 'function' &&  typeof(qbo.embeddedController.isLoading) === 'function')
 		                            {
 			                            if(qbo.embeddedController.isActiveViewDirty() && !qbo.embeddedController.isLoading())
 			                             qbo.embeddedController.showDirtyDialog(function(){qbo.embeddedController.tempRoute(qbo.embeddedController.temp);}); 
@@ -705,7 +705,7 @@ namespace QBOWinsubproc
 
         /// <summary>
         /// Returns true only on the analytics page, where each argument is run as script except
-        /// "close_webview_msg", which is forwarded to the host.
+        /// "close_webview_msg", which reaches the host with the echo in OnProcessMessageReceived.
         /// </summary>
         private bool ExecuteTrackingJavascriptCall(CefBrowser browser, CefProcessMessage message)
         {
@@ -719,11 +719,7 @@ namespace QBOWinsubproc
                     for (int i = 0; i < message.Arguments.Count; i++)
                     {
                         javascriptToExecute = message.Arguments.GetString(i);
-                        if (javascriptToExecute.Equals("close_webview_msg"))
-                        {
-                            browser.SendProcessMessage(CefProcessId.Browser, message);
-                        }
-                        else
+                        if (!javascriptToExecute.Equals("close_webview_msg"))
                         {
                             isContextUpdated = ExecuteJavaScript(browser, javascriptToExecute);
                         }

@@ -69,7 +69,7 @@ namespace QBOWinsubproc
             }
             else if (name == "openNewWindow")
             {
-                if (arguments != null && arguments[0] != null  && arguments[0].GetValue("path") != null)
+                if (arguments != null && arguments.Length > 0 && arguments[0] != null  && arguments[0].GetValue("path") != null)
                 {
                     string path = arguments[0].GetValue("path").GetStringValue();
 
