@@ -66,7 +66,9 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
 
         public List<MenuItem> GetMenuItems()
         {
-            return MenuBuilder.GetMenuItems();
+            // A builder with no menu file gives null; callers get an empty list, so the main
+            // window shows an empty menu.
+            return MenuBuilder.GetMenuItems() ?? new List<MenuItem>();
         }
 
         Menu ApplyStylesToMenu(Menu menu)

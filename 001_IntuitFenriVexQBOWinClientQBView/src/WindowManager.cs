@@ -94,7 +94,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
 
         private string SysUserName = "SYSUSERNAME";
 
-        private static string sOAuth2RedirectUriText = "https://oauth2.signin.example/nativeredirect/v1";
+        private static string sOAuth2RedirectUriText = "https://oauth.example/nativeredirect/v1";
 
         private IWindow _newUpdateInstalled;       
         #endregion
@@ -318,6 +318,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                           _newUpdateInstalled = _uiFactory.Create<INewUpdateInstalled>();
                           if (_newUpdateInstalled != null)
                           {
+                              _newUpdateInstalled.Closed += (sender, e) => { MenuManager.IgnoreShortcutRequests = false; _newUpdateInstalled = null; };
                               NewUpdateInstalledWindow updatesDialogForInstallation = _newUpdateInstalled as NewUpdateInstalledWindow;
                               NewUpdateInstalledViewModel updatesDialogForInstallationViewModel = updatesDialogForInstallation.DataContext as NewUpdateInstalledViewModel;
                               bool InstallationStatus = (bool)(obj.Message);
@@ -695,7 +696,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
             if ((System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftShift)) || (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.RightShift)))
             {
                 //Clear cache on shift key press
-                if (!QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.Years))
+                if (!QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.ALLCACHEFILESINCLUDINGDB))
                 {
                     logService.Error("WindowManager::ShowLoginWindow(), Shift+, Cache clear request failed");
                 }
@@ -722,7 +723,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                         DeleteStaySignedInRelatedData();
 
                         //Clear cache
-                        QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.Years);
+                        QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.ALLCACHEFILESINCLUDINGDB);
                         ShowLoginWindowToUser();
                     }
                     else
@@ -750,7 +751,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                                 UserInfo.QBOVersion = qboVersion;
 
                                 //Clear cache
-                                if (!QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.Years))
+                                if (!QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.ALLCACHEFILESINCLUDINGDB))
                                 {
                                     logService.Error("WindowManager::ShowLoginWindow(), QBO Version change, Cache clear request failed");
                                 }
@@ -815,7 +816,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                                 QBAnalyticsWebTracker.Instance.TrackEvent(QBDAnalyticsEvent.CATEGORY_ERROR, QBDAnalyticsEvent.ACTION_HYDRATION_ERROR, props);
 
                                 this.DeleteStaySignedInRelatedData();
-                                QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.Session);
+                                QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.ALLCACHEFILESEXCLUDINGDB);
                             }
                             else
                             {
@@ -1468,9 +1469,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
 
         private void UpdateMenuItemOpenInNewWindowBasedOnUserPreference(List<MenuItem> menuList)
         {
-            // First throws when there is no "mnuWindow" menu, so the null check after it never
-            // applies.
-            MenuItem windowMenu = menuList.Where(item => item.Name.Equals("mnuWindow")).First();
+            MenuItem windowMenu = menuList.Where(item => item.Name.Equals("mnuWindow")).FirstOrDefault();
             if (windowMenu != null)
             {
                 ItemCollection windowMenuItems = windowMenu.Items;
@@ -1479,7 +1478,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                     List<MenuItem> subMenuItems = windowMenuItems.Cast<MenuItem>().ToList();
                     if (subMenuItems != null && subMenuItems.Count > 0)
                     {
-                        MenuItem openInNewWindowMenu = subMenuItems.Where(item => item.Name.Equals("mnuOpenNewWindows")).First();
+                        MenuItem openInNewWindowMenu = subMenuItems.Where(item => item.Name.Equals("mnuOpenNewWindows")).FirstOrDefault();
                         if (openInNewWindowMenu != null)
                         {
                             openInNewWindowMenu.IsChecked = false;
@@ -1656,10 +1655,10 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
             if (_parent != null)
             {
                 QBToolbarUserControl qbToolbar = ((MainWindow)_parent)._ToolbarFromXaml.Children[0] as QBToolbarUserControl;
-                qbToolbar.SaveAsUserControl._FavoritesButton.IsChecked = false;
 
                 if (qbToolbar != null)
                 {
+                    qbToolbar.SaveAsUserControl._FavoritesButton.IsChecked = false;
                     string qboMessage = string.Empty;
 
                     if ((msg != null) && (msg.Message != null))
@@ -1878,6 +1877,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                           _aboutDialog = _uiFactory.Create<IAboutDialog>();
                           if (_aboutDialog != null)
                           {
+                              _aboutDialog.Closed += (sender, e) => _aboutDialog = null;
                               _aboutDialog.ShowDialog();
                           }
                       }
@@ -1899,6 +1899,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                           _productInfo = _uiFactory.Create<IProductInfo>();
                           if (_productInfo != null)
                           {
+                              _productInfo.Closed += (sender, e) => _productInfo = null;
                               _productInfo.ShowDialog();
                           }
                       }
@@ -2132,7 +2133,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
 
                             // An empty current value means the key is not one of the string
                             // properties, so the key is tried as a boolean flag. Here only "false"
-                            // or "0" negate, and a negated flag condition is never met.
+                            // or "0" negate, and a negated flag condition is met when the flag is off.
                             if (!string.IsNullOrEmpty(currentValue))
                             {
                                 conditionMet = conditionValue.Equals(currentValue) ? !isNegated : isNegated;
@@ -2144,37 +2145,37 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                                 switch (conditionKey)
                                 {
                                     case "IsAdmin":
-                                        conditionMet = CurrentUserInfo.IsAdmin && !isNegated;
+                                        conditionMet = CurrentUserInfo.IsAdmin != isNegated;
                                         break;
                                     case "IsMasterAdmin":
-                                        conditionMet = CurrentUserInfo.IsMasterAdmin && !isNegated;
+                                        conditionMet = CurrentUserInfo.IsMasterAdmin != isNegated;
                                         break;
                                     case "IsAccountantSku":
-                                        conditionMet = CurrentCompanyInfo.IsAccountantSku && !isNegated;
+                                        conditionMet = CurrentCompanyInfo.IsAccountantSku != isNegated;
                                         break;
                                     case "IsBasicSku":
-                                        conditionMet = CurrentCompanyInfo.IsBasicSku && !isNegated;
+                                        conditionMet = CurrentCompanyInfo.IsBasicSku != isNegated;
                                         break;
                                     case "IsClassicMigrator":
-                                        conditionMet = CurrentCompanyInfo.IsClassicMigrator && !isNegated;
+                                        conditionMet = CurrentCompanyInfo.IsClassicMigrator != isNegated;
                                         break;
                                     case "IsEligibleForDesktopImport":
-                                        conditionMet = CurrentCompanyInfo.IsEligibleForDesktopImport && !isNegated;
+                                        conditionMet = CurrentCompanyInfo.IsEligibleForDesktopImport != isNegated;
                                         break;
                                     case "IsGlobalCompany":
-                                        conditionMet = CurrentCompanyInfo.IsGlobalCompany && !isNegated;
+                                        conditionMet = CurrentCompanyInfo.IsGlobalCompany != isNegated;
                                         break;
                                     case "IsPayrollSku":
-                                        conditionMet = CurrentCompanyInfo.IsPayrollSku && !isNegated;
+                                        conditionMet = CurrentCompanyInfo.IsPayrollSku != isNegated;
                                         break;
                                     case "IsPlusSku":
-                                        conditionMet = CurrentCompanyInfo.IsPlusSku && !isNegated;
+                                        conditionMet = CurrentCompanyInfo.IsPlusSku != isNegated;
                                         break;
                                     case "IsQBOLiteSku":
-                                        conditionMet = CurrentCompanyInfo.IsQBOLiteSku && !isNegated;
+                                        conditionMet = CurrentCompanyInfo.IsQBOLiteSku != isNegated;
                                         break;
                                     case "IsSimpleStartSku":
-                                        conditionMet = CurrentCompanyInfo.IsSimpleStartSku && !isNegated;
+                                        conditionMet = CurrentCompanyInfo.IsSimpleStartSku != isNegated;
                                         break;
                                     default:
                                         isFlagCondition = false;
@@ -3329,7 +3330,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                 {
                     return false;
                 }
-                QBCefBrowser cefBrowser = this._cefLaunch.GetCefBrowserFromWindow(window as System.Windows.Window);
+                QBCefBrowser cefBrowser = this._cefLaunch.GetCefBrowserFromWindow(window);
                 //Validate the CefBrowser
                 if (cefBrowser == null || cefBrowser.CefBrowser == null)
                 {

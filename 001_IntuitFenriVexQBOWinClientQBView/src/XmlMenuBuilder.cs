@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Xml;
 using Intuit.FenriVex.QBOWinClient.Common.Logging;
 using Intuit.FenriVex.QBOWinClient.Common.Utility;
-using Intuit.FenriVex.QBOWinClient.Model.DllReference;
+using static Intuit.FenriVex.QBOWinClient.Model.DllReference;
 using Intuit.FenriVex.QBOWinClient.QBView.Interfaces;
 using System.Reflection;
 using Intuit.FenriVex.BizLogic.Authentication;

@@ -1,7 +1,6 @@
 namespace Intuit.FenriVex.QBOWinClient.Model
 {
     using BizLogic.Authentication;
-    using BizLogic.Base;
     using Features.Analytics;
 
     public class QBAuthListener : IAuthListener

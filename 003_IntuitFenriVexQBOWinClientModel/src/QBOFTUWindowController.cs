@@ -4,14 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Json;
-using Intuit.FenriVex.BizLogic.QBOData;
 
-using Intuit.FenriVex.QBOWinClient.QBOAppState;
 using Intuit.FenriVex.QBOWinClient.Features.QBNotification;
 using Intuit.FenriVex.QBOWinClient.Common.Messages;
 using Intuit.FenriVex.QBOWinClient.Common.Logging;
 using Intuit.FenriVex.QBOWinClient.Common.Utility;
-using QBOWinClient.Common;
 using System.IO.IsolatedStorage;
 
 using Intuit.FenriVex.QBOWinClient.Common;
@@ -75,7 +72,8 @@ namespace Intuit.FenriVex.QBOWinClient.Model
             qboEnvironment = qboEnv;
             QBOConfigurationManager configurationManager = new QBOConfigurationManager();
             Dictionary<String, Object> ftuConfigData = configurationManager.ConfigurationForClassName("QBOFTUWindowController");
-            GetFTUConfigData(ftuConfigData, configurationManager);
+            if (ftuConfigData != null)
+                GetFTUConfigData(ftuConfigData, configurationManager);
             IsSignUpActive = false;
         }
         /// <summary>
@@ -202,7 +200,7 @@ namespace Intuit.FenriVex.QBOWinClient.Model
             url = url.Replace(@"\/", @"\");
 
             url = url.Replace("\"", string.Empty);
-            url = url.Replace(@"\\", @"\");
+            url = url.Replace(@"\", "/");
             return url;
         }
 

@@ -10,8 +10,6 @@ namespace Intuit.FenriVex.QBOWinClient.Model
     using Intuit.FenriVex.QBOWinClient.Common;
     using Intuit.FenriVex.QBOWinClient.Common.Logging;
     using Intuit.FenriVex.QBOWinClient.Common.Messages;
-    using Intuit.FenriVex.QBOWinClient.Common.Presentation;
-    using Intuit.FenriVex.QBOWinClient.Common.Security;
     using Intuit.FenriVex.QBOWinClient.Common.Utility;
     using Intuit.FenriVex.QBOWinClient.Features.Analytics;
     using Intuit.FenriVex.QBOWinClient.Features.QBNotification;
@@ -24,8 +22,8 @@ namespace Intuit.FenriVex.QBOWinClient.Model
     public static class QBWebCacheManager
     {
         /// <summary>
-        /// Options 1 and 3 have no case in ClearCache, so they reach the default branch, which logs
-        /// and leaves the result true.
+        /// Options 1 and 3 clear the same cache files as 0 and 2; the cache manager holds no
+        /// database of its own.
         /// </summary>
         public enum ClearCacheOptions
         {
@@ -69,7 +67,7 @@ namespace Intuit.FenriVex.QBOWinClient.Model
 
         /// <summary>
         /// Built as &lt;appdata&gt;&lt;AuthID&gt;\&lt;RealmID&gt;\QBOCache\ and kept ending in a
-        /// backslash, because file names are appended to it directly.
+        /// separator, because file names are appended to it directly.
         /// </summary>
         private static string browserUICachePath = string.Empty;
         private static string browserServicesCachePath = string.Empty;
@@ -132,6 +130,7 @@ namespace Intuit.FenriVex.QBOWinClient.Model
                 switch (option)
                 {
                     case ClearCacheOptions.ALLCACHEFILESEXCLUDINGDB:
+                    case ClearCacheOptions.ALLCACHEFILESINCLUDINGDB:
                         {
                             // UserSignOut - Keep Only last used AuthID and RealmID 
                             //Wipe out all stale Caches - which do not belong to currently signed in user. ( Ignore current user in REALM switch scenario )
@@ -144,6 +143,7 @@ namespace Intuit.FenriVex.QBOWinClient.Model
                             break;
                         }
                     case ClearCacheOptions.CURRENTREALMCOMPLETECACHEEXCLUDINGDB:
+                    case ClearCacheOptions.CURRENTREALMCOMPLETECACHEINCLUDINGDB:
                         {
                             // Passing false deletes the files but keeps the folder tree.
                             resultVal = WipeOutCurrentRealmQBOCacheFolders(false);
@@ -510,7 +510,8 @@ namespace Intuit.FenriVex.QBOWinClient.Model
                     QBOConfigurationManager configMgr = new QBOConfigurationManager();
                     Dictionary<string, object> cacheConfig = configMgr.ConfigurationForClassName("QBOWebCachingManager");
                     // Get the Config Data.
-                    GetCacheConfigData(cacheConfig, configMgr);
+                    if (cacheConfig != null)
+                        GetCacheConfigData(cacheConfig, configMgr);
                 }
                 else
                 {
@@ -768,8 +769,8 @@ namespace Intuit.FenriVex.QBOWinClient.Model
             // separator.
             if (string.IsNullOrEmpty(browserUICachePath) || !browserUICachePath.Contains(AuthID) || !browserUICachePath.Contains(RealmID))
             {
-                browserUICachePath = UtilityMethods.GetQBWinClientUserAppDataPath() + AuthID + "\\" + RealmID + "\\QBOCache\\";
-                browserServicesCachePath = browserUICachePath + "QBOServices\\";
+                browserUICachePath = UtilityMethods.GetQBWinClientUserAppDataPath() + AuthID + Path.DirectorySeparatorChar + RealmID + Path.DirectorySeparatorChar + "QBOCache" + Path.DirectorySeparatorChar;
+                browserServicesCachePath = browserUICachePath + "QBOServices" + Path.DirectorySeparatorChar;
             }
 
             if (!Directory.Exists(browserServicesCachePath))

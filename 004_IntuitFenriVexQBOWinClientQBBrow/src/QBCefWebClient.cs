@@ -168,8 +168,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
 
         /// <summary>
         /// Reads one string from a top-level entry. If that entry holds a "properties" object, it
-        /// returns the member named by value. Otherwise it returns the entry's own value. First()
-        /// throws when nothing matches, and the cast throws when the value is not a string.
+        /// returns the member named by value, or empty when no properties object has it. Otherwise
+        /// it returns the entry's own value. The cast throws when the value is not a string.
         /// </summary>
         private string ParseJson(JsonValue jsonArray, string keyobject, string value)
         {
@@ -177,9 +177,12 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
             var jValue = new JsonObject(jsonArray.Where(entry => entry.Key == keyobject));
             if(jValue.ContainsKey(_properties))
             {
-                var jsObj = jValue.Values.Where(entry => entry.ContainsKey(value)).First();
-                var jValue2 = jsObj.Where(entry => entry.Key == value).First();
-                retvalue = (string)jValue2.Value;
+                var jsObj = jValue.Values.Where(entry => entry.ContainsKey(value)).FirstOrDefault();
+                if (jsObj != null)
+                {
+                    var jValue2 = jsObj.Where(entry => entry.Key == value).First();
+                    retvalue = (string)jValue2.Value;
+                }
             }
             else
             {
@@ -344,8 +347,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                 message.isIntuitNativeCall = true;
                 if (!href.Contains("report"))
                 {
-                    // For non-report links containing the new-window key, the query is cut off. If
-                    // no "?" is present, IndexOf returns -1 and Substring throws.
+                    // For non-report links containing the new-window key, the query is cut off. A
+                    // link without "?" is kept whole.
                     string childSearchKey = URLConfig.GetUrl("newWindowSearchURL");
                     if (string.IsNullOrEmpty(childSearchKey))
                     {
@@ -354,8 +357,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                     if (href.Contains(childSearchKey))
                     {
                         var newWindowSearchKey = href.IndexOf("?");
-
-                        href = href.Substring(0, newWindowSearchKey);
+                        if (newWindowSearchKey >= 0)
+                            href = href.Substring(0, newWindowSearchKey);
                     }
                 }
                 else

@@ -12,11 +12,11 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
             _core = core;
         }
         /// <summary>
-        /// Returning true with no callback call handles the before-unload prompt without showing
-        /// anything.
+        /// The before-unload prompt is handled without showing anything: the page is left at once.
         /// </summary>
         protected override bool OnBeforeUnloadDialog(CefBrowser browser, string messageText, bool isReload, CefJSDialogCallback callback)
         {
+            callback.Continue(true, string.Empty);
             return true;
         }
 
@@ -29,7 +29,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                                            CefJSDialogCallback callback, out bool suppress_message)
         {
             // Only Confirm can return false, and only when Cancel is chosen. Prompts show a plain
-            // message and answer with the message text, not with user input.
+            // message and answer with the page's default text, not with user input.
             var msg = true;
             suppress_message = false;
             switch (dialogType)
@@ -51,7 +51,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                      "FenriVex", MessageBoxButton.OK, MessageBoxImage.Information);
                     break;
             }
-            callback.Continue(msg, message_text);
+            callback.Continue(msg, default_prompt_text);
             return true;
         }
 

@@ -71,14 +71,13 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                 }
             }
 
-            _core.IsPopup = true;
             return base.OnBeforePopup(browser, frame, targetUrl, targetFrameName,
                                                   popupFeatures, windowInfo, ref client, settings, ref noJavascriptAccess);
         }
 
         protected override void OnAfterCreated(CefBrowser browser)
         {
-            if (_core.IsPopup)
+            if (_core.IsPopup || browser.IsPopup)
             {
                 var handle = browser.GetHost().GetWindowHandle();
 

@@ -103,7 +103,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                 if (request.RequestStatus != CefUrlRequestStatus.Success)
                 {
                     logService.Info("QBCefWebRequestClient::OnRequestComplete(), Download Completed with error -Request status" + request.RequestStatus + ",Request Error:" + request.RequestError +
-                         ",Response status:" + response.Status + ",Response status text:" + response.StatusText);
+                         ",Response status:" + response?.Status + ",Response status text:" + response?.StatusText);
                 }
 
                 if (response != null && response.Status < 300
@@ -112,7 +112,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                     if (response.Status != (int)HttpStatusCode.OK)
                     {
                         logService.Error("QBCefWebRequestClient::OnRequestComplete(), response.Status != 200, status code :" + response.Status);
-                        QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.OnNon200StatusCode);
+                        QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.CURRENTREALMDATACACHEONLY);
                     }
 
                     var cookieStr = resHandler.url;

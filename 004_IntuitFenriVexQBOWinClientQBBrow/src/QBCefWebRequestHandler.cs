@@ -119,7 +119,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                         string directOauthUrl = "https://oauth.example/nativeredirect/v1";
                         if (!string.IsNullOrEmpty(url))
                         {
-                            var urlBeforeParams = url.Substring(0, url.IndexOf("?"));
+                            var urlBeforeParams = url.Split('?')[0];
                             if (string.Compare(urlBeforeParams, directOauthUrl, StringComparison.OrdinalIgnoreCase) == 0)
                             {
 
@@ -230,7 +230,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
 
         protected override bool OnCertificateError(CefBrowser browser, CefErrorCode certError, string requestUrl, CefSslInfo sslInfo, CefAllowCertificateErrorCallback callback)
         {
-            return true;
+            // False cancels the request at once; true would leave it waiting on the callback.
+            return false;
         }
 
         // As CEF's handler objects are passed around in unmanaged world they must be held in managed world as long as CEF needs them

@@ -3,7 +3,6 @@ using Intuit.FenriVex.QBOWinClient.Common;
 using Intuit.FenriVex.QBOWinClient.Common.Logging;
 using Intuit.FenriVex.QBOWinClient.Common.Utility;
 using Intuit.FenriVex.QBOWinClient.Features;
-using Intuit.FenriVex.QBOWinClient.Features.QBFavorites;
 using Intuit.FenriVex.QBOWinClient.Features.QBNotification;
 using Intuit.FenriVex.QBOWinClient.Model;
 using System;
@@ -520,7 +519,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                 }
 
                 // The encoding must match what File.WriteAllText produced in SetResponseHeader.
-                return System.Text.Encoding.Default.GetString(jsonTextBytes);
+                return System.Text.Encoding.UTF8.GetString(jsonTextBytes);
             }
             else
             {

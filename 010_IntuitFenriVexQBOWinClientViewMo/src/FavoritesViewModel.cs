@@ -201,9 +201,9 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             // cleared after the edit is sent.
             this.FavoritesTitle = favoritesModel.Title;
 
-            // The edit message carries the passed model, not the wrapped one. Only the title was
-            // copied across.
-            FavoritesDBMessage favoritesMsgToDB = new FavoritesDBMessage(favoritesModel,
+            // The edit message carries the wrapped model, which keeps its Id and now has the new
+            // title.
+            FavoritesDBMessage favoritesMsgToDB = new FavoritesDBMessage(_favoritesModel,
                                                                         FavoritesDBMessage.Action.UPDATE);
             MessageProvider.Notify(favoritesMsgToDB);
             this.IsDirty = false;

@@ -321,7 +321,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                     {
                         UserInfo.QBOVersion = qboVersion;
                         // Clear the cache existing per user basis here
-                        if (!QBWebCacheManager.ClearCacheRequest())
+                        if (!QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.ALLCACHEFILESINCLUDINGDB))
                         {
                             logService.Error("LoginViewModel::ProcessRealmSelection(), QBO version change, Cache clear request failed");
                         }

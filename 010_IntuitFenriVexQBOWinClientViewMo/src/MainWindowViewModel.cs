@@ -9,7 +9,6 @@ using Intuit.FenriVex.QBOWinClient.Common.Interfaces;
 using Intuit.FenriVex.QBOWinClient.Common.Messages;
 using Intuit.FenriVex.QBOWinClient.Common.Utility;
 using System.Diagnostics;
-using BizLogic = Intuit.BizLogic;
 using System.Text.RegularExpressions;
 using Intuit.FenriVex.QBOWinClient.Common.Logging;
 using System.Windows.Threading;
@@ -260,7 +259,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
         #endregion
                
         /// <summary>
-        /// Moves the check mark to the entry whose Uid contains the given realm id. The loop stops
+        /// Moves the check mark to the entry whose Uid is "RealmID:" plus the given realm id. The loop stops
         /// after two changes (one uncheck and one check), or when the checked entry is already the
         /// right one. With an empty id the current entry is only unchecked.
         /// </summary>
@@ -280,7 +279,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
 
                     if (companyMenu.IsChecked)
                     {
-                        if (companyMenu.Uid.Contains(selectedRealmID))
+                        if (companyMenu.Uid.Equals("RealmID:" + selectedRealmID))
                         {
                             break;
                         }
@@ -303,7 +302,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                             }
                         }
                     }
-                    else if (!string.IsNullOrEmpty(selectedRealmID) && companyMenu.Uid.Contains(selectedRealmID))
+                    else if (!string.IsNullOrEmpty(selectedRealmID) && companyMenu.Uid.Equals("RealmID:" + selectedRealmID))
                     {
                         // Check selected item
                         companyMenu.IsChecked = true;

@@ -111,9 +111,8 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
 
                     // Update the collection
                     FavoritesCollection = new ObservableCollection<FavoritesViewModel>(favoriteCollection);
-                    // Only this collection and the one built on a company switch are hooked to
-                    // OnFavoritesCollectionChanged. The collection built by "refresh_toolbar" is
-                    // not hooked.
+                    // Every collection built here, on "refresh_toolbar" and on a company switch,
+                    // is hooked to OnFavoritesCollectionChanged.
                     FavoritesCollection.CollectionChanged += OnFavoritesCollectionChanged;
 
                     // The whole list is sent with Action.ADD so the favorites menu gets filled
@@ -221,6 +220,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
 
                         // Update the collection
                         FavoritesCollection = new ObservableCollection<FavoritesViewModel>(favViewModels);
+                        FavoritesCollection.CollectionChanged += OnFavoritesCollectionChanged;
                         DynamicMenuMessage msgObj = new DynamicMenuMessage(favViewModels, DynamicMenuMessage.Action.ADD, DynamicMenuMessage.Type.FAVORITESLIST);
                         MessageProvider.Notify(msgObj);
                         OnPropertyChanged("FavoritesCollection");
@@ -539,8 +539,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             MessageProvider.Notify(msg);
 
             favoritesVM.Remove();
-            // On a hooked collection this raises CollectionChanged with Remove, which clears the
-            // solid star.
+            // This raises CollectionChanged with Remove, which clears the solid star.
             FavoritesCollection.Remove(favoritesVM);
 
             // Needed to disable the Remove button 
@@ -663,7 +662,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                 // Empty collection, add a new favorites item
                 FavoritesViewModel = new FavoritesViewModel(_factory, favoritesModel);
                 // A new item is saved before it is added. Adding it raises CollectionChanged,
-                // which lights the star on a hooked collection.
+                // which lights the star.
                 FavoritesViewModel.Save();
                 FavoritesCollection.Add(FavoritesViewModel);
             }

@@ -457,7 +457,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
 
                         UpdateDBMessage updateDBMessageSignIn = new UpdateDBMessage("DeleteStaySignedInRelatedData");
                         _messageProvider.Notify(updateDBMessageSignIn);
-                        QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.clearAllCaches);
+                        QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.ALLCACHEFILESEXCLUDINGDB);
 
                         ShowGeneralMessageOnMainShell msg = new ShowGeneralMessageOnMainShell();
                         msg.isMsgVisible = true;
@@ -517,7 +517,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
 
                     // This means that the qbo version of server has changed
                     // Clear the cache
-                    result = QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.clearAllData);
+                    result = QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.ALLCACHEFILESINCLUDINGDB);
 
                     UpdateDBMessage updateDBMessage = new UpdateDBMessage("QBOVersion");
                     _messageProvider.Notify(updateDBMessage);
@@ -579,7 +579,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                     {
                         UpdateDBMessage updateDBMessage = new UpdateDBMessage("DeleteStaySignedInRelatedData");
                         _messageProvider.Notify(updateDBMessage);
-                        QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.clearAllCaches);
+                        QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.ALLCACHEFILESEXCLUDINGDB);
 
                         string descMsg = OAuthHandler.GetMessagedetailForResponseStatus(result.Item2);
                         // A resource key for the generic error is used when the server response
@@ -609,7 +609,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                 }
 
                 //Clear the HTTP cache
-                QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.clearHttpCache);
+                QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.CURRENTREALMCOMPLETECACHEEXCLUDINGDB);
                 InjectCookiesInAllBrowserWindow(currentBaseUrlWithOutClusterInfo);
 
                 var isCompanyURL = true;
@@ -948,13 +948,13 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                 //if shift pressed means hard reload the page
                 if (shiftKeypressed)
                 {
-                    QBWebCacheManager.ClearCacheOptions options = QBWebCacheManager.ClearCacheOptions.clearHttpCache;
+                    QBWebCacheManager.ClearCacheOptions options = QBWebCacheManager.ClearCacheOptions.CURRENTREALMCOMPLETECACHEEXCLUDINGDB;
                     if (ctrlKeypressed)
                     {
-                        options = QBWebCacheManager.ClearCacheOptions.clearAllCaches;
+                        options = QBWebCacheManager.ClearCacheOptions.ALLCACHEFILESEXCLUDINGDB;
                         if (altKeypressed)
                         {
-                            options = QBWebCacheManager.ClearCacheOptions.clearAllData;
+                            options = QBWebCacheManager.ClearCacheOptions.ALLCACHEFILESINCLUDINGDB;
                         }
                     }
                     reloadInProgress = true;
@@ -1261,10 +1261,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                                 if (_shellbrowser.CefBrowser != null)
                                 {
                                     CefBrowserHost browserHost = _shellbrowser.CefBrowser.GetHost();
-                                    // Reads the browser's current level and sets it back. This
-                                    // syncs the stored zoomlevel with the browser rather than
-                                    // forcing 0.
-                                    zoomlevel = browserHost.GetZoomLevel();
+                                    zoomlevel = 0;
                                     browserHost.SetZoomLevel(zoomlevel);
                                 }
                             }
@@ -1308,7 +1305,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                         break;
                     case "clearcache":
                         {
-                            if (!QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.clearAllData))
+                            if (!QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.ALLCACHEFILESINCLUDINGDB))
                             {
                                 logService.Debug("Clear cache request couldn't clear complete cache.");
                             }

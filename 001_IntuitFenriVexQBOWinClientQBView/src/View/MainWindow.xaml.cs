@@ -37,6 +37,15 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.View
             }
         }
 
+        /// <summary>
+        /// Tells the view model that the shell is shown, so the window manager attaches the menu
+        /// and the toolbar. DataContext is the view model WindowActivator assigned.
+        /// </summary>
+        private void QBMainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((MainWindowViewModel)this.DataContext).MainWindowLoaded.Execute(null);
+        }
+
         #region IWindow member
 
         /// <summary>

@@ -36,11 +36,11 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.Windsor
         /// <remarks>
         /// Assigns the View.DataContext when a view model is among the arguments.
         /// </remarks>
-        protected override object CreateInstance(CreationContext context, object[] arguments, Type[] signature)
+        protected override object CreateInstance(CreationContext context, ConstructorCandidate constructor, object[] arguments)
         {
             // The base call resolves constructor dependencies; the view model must come through
             // the constructor arguments to be seen here.
-            object component = base.CreateInstance(context, arguments, signature);
+            object component = base.CreateInstance(context, constructor, arguments);
 
             // Runs after construction so InitializeComponent has already executed before
             // DataContext is set.

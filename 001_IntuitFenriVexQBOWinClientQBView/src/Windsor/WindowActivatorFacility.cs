@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Controls;
 
 using Castle.Core;
@@ -28,10 +29,10 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.Windsor
         /// </summary>
         private void OnComponentModelCreated(ComponentModel model)
         {
-            bool showAware = typeof(IWindow).IsAssignableFrom(model.Service);
+            bool showAware = model.Services.Any(s => typeof(IWindow).IsAssignableFrom(s));
             if (!showAware)
             {
-                var isAssignable = typeof(UserControl).IsAssignableFrom(model.Service);
+                var isAssignable = model.Services.Any(s => typeof(UserControl).IsAssignableFrom(s));
                 if (!isAssignable)
                 {
                     return;

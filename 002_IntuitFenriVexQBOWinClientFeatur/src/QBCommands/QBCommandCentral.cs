@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Intuit.FenriVex.QBOWinClient.Common.Utility;
 using Intuit.FenriVex.QBOWinClient.Features.QBNotification;
-using Intuit.FenriVex.QBOWinClient.Features.QBAuthentication;
-using Intuit.FenriVex.QBOWinClient.Features.QBUserPreferences;
-using Intuit.FenriVex.QBOWinClient.Features.QBMenu;
 
 namespace Intuit.FenriVex.QBOWinClient.Features.QBCommands
 {

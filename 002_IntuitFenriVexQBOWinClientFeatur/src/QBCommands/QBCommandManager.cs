@@ -1,8 +1,5 @@
 using Intuit.FenriVex.QBOWinClient.Common.Utility;
 using Intuit.FenriVex.QBOWinClient.Features.QBNotification;
-using Intuit.FenriVex.QBOWinClient.Features.QBAuthentication;
-using Intuit.FenriVex.QBOWinClient.Features.QBUserPreferences;
-using Intuit.FenriVex.QBOWinClient.Features.QBWindow;
 using Intuit.FenriVex.QBOWinClient.Common.Messages;
 namespace Intuit.FenriVex.QBOWinClient.Features.QBCommands
 {

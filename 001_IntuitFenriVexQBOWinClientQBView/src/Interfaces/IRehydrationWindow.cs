@@ -1,0 +1,6 @@
+namespace Intuit.FenriVex.QBOWinClient.QBView.Interfaces
+{
+    public interface IRehydrationWindow : IWindow
+    {
+    }
+}

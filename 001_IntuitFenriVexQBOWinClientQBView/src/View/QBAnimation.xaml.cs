@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace Intuit.FenriVex.QBOWinClient.QBView.View
+{
+    /// <summary>
+    /// Interaction logic for QBAnimation.xaml
+    /// </summary>
+    public partial class QBAnimation : UserControl
+    {
+        /// <summary>
+        /// Busy animation shown on the main shell while it waits; its look is defined in the XAML.
+        /// </summary>
+        public QBAnimation()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,180 @@
+using System.Collections.Generic;
+using Castle.Facilities.TypedFactory;
+using Castle.MicroKernel.Registration;
+using Castle.Windsor;
+using Intuit.FenriVex.BizLogic.Authentication;
+using Intuit.FenriVex.QBOWinClient.Common.Interfaces;
+using Intuit.FenriVex.QBOWinClient.Common.Messages;
+using Intuit.FenriVex.QBOWinClient.Features.QBNotification;
+using Intuit.FenriVex.QBOWinClient.Model;
+using Intuit.FenriVex.QBOWinClient.Services.Favorites;
+using Intuit.FenriVex.QBOWinClient.ViewModel;
+using Intuit.FenriVex.QBOWinClient.ViewModel.Interfaces;
+using Xunit;
+
+namespace QBOWinClient.Tests
+{
+    public class ViewModelTests
+    {
+        private readonly WindsorContainer container = new WindsorContainer();
+        private readonly IQBFactory factory;
+        private readonly IMessageProvider messageProvider;
+        private readonly StoredFavorites favoritesService = new StoredFavorites();
+
+        // Registered as Bootstrapper.InitContainer does for the factory, the message provider and
+        // the view models. Bootstrapper takes the view models from Classes.FromAssemblyNamed("ViewModel");
+        // under Mono that throws a TypeLoadException on MainWindowViewModel (its fields are WPF menu
+        // types, and Mono has no PresentationFramework), so the view models that load are named here.
+        public ViewModelTests()
+        {
+            container.AddFacility<TypedFactoryFacility>();
+            container.Register(
+                Component.For<IQBFactory>().AsFactory().LifeStyle.Singleton,
+                Component.For<IMessageProvider>().ImplementedBy<MessageProvider>().LifeStyle.Singleton,
+                Component.For<IFavoritesService>().Instance(favoritesService),
+                Classes.From(typeof(ChildWindowViewModel), typeof(DialogViewModel),
+                             typeof(FavoritesViewModel), typeof(NewUpdateInstalledViewModel),
+                             typeof(ToolbarViewModel)).BasedOn<IViewModel>()
+                    .Configure(c => c.LifeStyle.Is(Castle.Core.LifestyleType.Transient)));
+            factory = container.Resolve<IQBFactory>();
+            messageProvider = container.Resolve<IMessageProvider>();
+        }
+
+        private List<T> Record<T>()
+        {
+            var received = new List<T>();
+            messageProvider.Register<T>(received.Add);
+            return received;
+        }
+
+        [Fact]
+        public void Container_GivesEachWindowANewViewModel_SharingTheMessageProvider()
+        {
+            var first = container.Resolve<ChildWindowViewModel>();
+            var second = container.Resolve<ChildWindowViewModel>();
+
+            Assert.NotSame(first, second);
+            Assert.Same(messageProvider, first.MessageProvider);
+            Assert.Same(messageProvider, second.MessageProvider);
+        }
+
+        [Fact]
+        public void Favorite_SaveAndRemove_SendInsertAndDelete_WithTheRow()
+        {
+            var row = new FavoritesModel { Id = 7, Url = "https://app.test/app/invoices", Title = "Invoices" };
+            var vm = new FavoritesViewModel(factory, row);
+            var sent = Record<FavoritesDBMessage>();
+
+            vm.Save();
+            vm.Remove();
+
+            Assert.Equal(2, sent.Count);
+            Assert.Equal(FavoritesDBMessage.Action.INSERT, sent[0].actionRequest);
+            Assert.Equal(FavoritesDBMessage.Action.DELETE, sent[1].actionRequest);
+            Assert.All(sent, m => Assert.Same(row, m.Model));
+        }
+
+        // Toolbar.SaveFavorites renames a stored favorite with a model built from url and title,
+        // which has no Id; the row sent to the database must be the stored one.
+        [Fact]
+        public void Favorite_RenameFromSaveAsPopup_SendsUpdate_WithStoredId()
+        {
+            var row = new FavoritesModel { Id = 7, Url = "https://app.test/app/invoices", Title = "Invoices" };
+            var vm = new FavoritesViewModel(factory, row);
+            var sent = Record<FavoritesDBMessage>();
+
+            vm.Update(new FavoritesModel { Url = row.Url, Title = "All invoices" });
+
+            var msg = Assert.Single(sent);
+            Assert.Equal(FavoritesDBMessage.Action.UPDATE, msg.actionRequest);
+            var stored = Assert.IsType<FavoritesModel>(msg.Model);
+            Assert.Equal(7, stored.Id);
+            Assert.Equal("All invoices", stored.Title);
+            Assert.False(vm.IsDirty);
+        }
+
+        [Fact]
+        public void Favorite_BlankTitle_IsAnError_AndDisablesSave()
+        {
+            var vm = new FavoritesViewModel(factory, new FavoritesModel { Url = "https://app.test/app/invoices", Title = "Invoices" });
+
+            vm.FavoritesTitle = "   ";
+            Assert.True(vm.HasErrors);
+            Assert.NotNull(vm.GetErrors("FavoritesTitle"));
+            Assert.False(vm.SaveFavoritesCommand.CanExecute(null));
+
+            vm.FavoritesTitle = "Open invoices";
+            Assert.False(vm.HasErrors);
+            Assert.True(vm.SaveFavoritesCommand.CanExecute(null));
+        }
+
+        // "refresh_toolbar" (sent after every company switch) rebuilds the favorites; the star must
+        // still follow a save and a removal afterwards.
+        [Fact]
+        public void Toolbar_AfterRefresh_StarFollowsSaveAndRemove()
+        {
+            UserInfo.SetRealmId(null);
+            var toolbar = container.Resolve<ToolbarViewModel>();
+            UserInfo.SetUserName("user@app.test");
+            UserInfo.SetRealmId("123");
+            messageProvider.Notify(new ToolbarMessage("refresh_toolbar"));
+
+            toolbar.SaveFavorites("https://app.test/app/invoices", "Invoices");
+            Assert.True(toolbar.ShowSolidStar);
+
+            toolbar.RemoveFavoritesCommand.Execute(toolbar.FavoritesViewModel);
+            Assert.False(toolbar.ShowSolidStar);
+        }
+
+        private class StoredFavorites : IFavoritesService
+        {
+            public IList<FavoritesModel> GetFavorites(string userName, string realmId)
+            {
+                return new List<FavoritesModel> { new FavoritesModel { Id = 1, Url = "https://app.test/app/homepage", Title = "Home", RealmId = realmId, UserName = userName } };
+            }
+
+            public void InsertFavorite(FavoritesModel favorite) { }
+
+            public void UpdateFavorite(FavoritesModel favorite) { }
+
+            public void DeleteFavorite(FavoritesModel favorite) { }
+        }
+
+        [Fact]
+        public void UpdateInstalled_UpdateNow_RemindMeLater_Cancel_SendRestartNowOrLater()
+        {
+            var vm = container.Resolve<NewUpdateInstalledViewModel>();
+            var sent = Record<CloseUpdatesDialogMessage>();
+
+            vm.UpdateNowCommand.Execute(null);
+            vm.RemindMeLaterCommand.Execute(null);
+            vm.CancelCommand.Execute(null);
+
+            Assert.Equal(new[] { "restartnow", "restartlater", "restartlater" }, sent.ConvertAll(m => m.Message.ToString()));
+        }
+
+        // For a critical update WindowManager hides the later choice (Show = false).
+        [Fact]
+        public void UpdateInstalled_CriticalUpdate_CancelRestartsNow()
+        {
+            var vm = container.Resolve<NewUpdateInstalledViewModel>();
+            vm.Show = false;
+            var sent = Record<CloseUpdatesDialogMessage>();
+
+            vm.CancelCommand.Execute(null);
+
+            Assert.Equal("restartnow", Assert.Single(sent).Message.ToString());
+        }
+
+        [Fact]
+        public void AboutBox_Cancel_SendsTheCloseCodeWindowManagerChecks()
+        {
+            var vm = container.Resolve<DialogViewModel>();
+            var sent = Record<AboutQBDialogWindowMessage>();
+
+            vm.CancelCommand.Execute(null);
+
+            Assert.True(QBDMessages.MSGS.CloseAboutQBDialogBox.Equals(Assert.Single(sent).Message));
+        }
+    }
+}
