@@ -15,7 +15,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Intuit.FenriVex.BizLogic.Authentication;
-using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.BizLogic.Security;
 using Intuit.FenriVex.QBOWinClient.Common;
 using Intuit.FenriVex.QBOWinClient.Common.Constants;

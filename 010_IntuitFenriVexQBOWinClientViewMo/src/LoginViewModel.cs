@@ -7,7 +7,6 @@ using System.Net;
 using System.Windows;
 using System.Windows.Input;
 using Intuit.FenriVex.BizLogic.Authentication;
-using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.QBOWinClient.Common;
 using Intuit.FenriVex.QBOWinClient.Common.Interfaces;
 using Intuit.FenriVex.QBOWinClient.Common.Logging;

@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Interop;
 using Intuit.FenriVex.BizLogic.Authentication;
-using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.QBOWinClient.Common;
 using Intuit.FenriVex.QBOWinClient.Common.Constants;
 using Intuit.FenriVex.QBOWinClient.Common.ExceptionHandler;
