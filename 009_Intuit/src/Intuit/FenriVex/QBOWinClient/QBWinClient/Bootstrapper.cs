@@ -297,12 +297,12 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
                     .ImplementedBy(typeof (Repository<>))
                     .LifeStyle.Singleton,
                 //add all the windows to the container
-                AllTypes.FromAssemblyNamed("QBView").BasedOn<QBView.Interfaces.IWindow>()
+                Classes.FromAssemblyNamed("QBView").BasedOn<QBView.Interfaces.IWindow>()
                     .WithService.FromInterface()
                     .Configure(c => c.LifeStyle.Is(Castle.Core.LifestyleType.Transient)),
 
                 //windows all have corresponding view model
-                AllTypes.FromAssemblyNamed("ViewModel").BasedOn<IViewModel>()
+                Classes.FromAssemblyNamed("ViewModel").BasedOn<IViewModel>()
                             .Configure(c => c.LifeStyle.Is(Castle.Core.LifestyleType.Transient))
                 );
 
@@ -351,8 +351,9 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
 
         public void Exit()
         {
-            // Sent before Shutdown so the window is disposed while CEF is still running.
-            _messageProvider.Notify(new DisposeHydrationWindowMessage());
+            // Sent before Shutdown so the window is disposed while CEF is still running. Null
+            // when Init failed before the provider was resolved.
+            _messageProvider?.Notify(new DisposeHydrationWindowMessage());
 
             // Shutdown CEF, after all WebView closed
             CefRuntime.Shutdown();
