@@ -266,6 +266,8 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
         private void UpdateCurrentCompanySelectionInMenu(string selectedRealmID)
         {
             MenuItem companyListMenu = GetParentMenuItem("mnuFile>mnuSwitchCompany");
+            // With no menu file the menu is empty and there is no company list to mark.
+            if (companyListMenu == null) return;
             // To indicate if menu check/uncheck is done
             bool isChecked = false;
 
