@@ -330,8 +330,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                               {
                                   updatesDialogForInstallationViewModel.Show = true;
                               }
-                              // ShowDialog blocks until the dialog closes, so the Activate below
-                              // it only runs afterwards.
+                              // ShowDialog blocks until the dialog closes; Closed clears the field,
+                              // so the Activate below is then skipped.
                               _newUpdateInstalled.ShowDialog();
                           }
                       }

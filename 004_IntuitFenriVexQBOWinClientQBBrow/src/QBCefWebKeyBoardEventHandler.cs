@@ -33,7 +33,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
             {
                 return false;
             }
-            // Popups and the login browser close on Esc or Alt+F4 and forward no other keys.
+            // Browsers marked as popup (the PDF popup) and the login browser close on Esc or Alt+F4 and forward no other keys.
             if (_core.IsPopup || _core.isLoginBrowser)
             {
                 if(keyEvent.EventType == CefKeyEventType.RawKeyDown)

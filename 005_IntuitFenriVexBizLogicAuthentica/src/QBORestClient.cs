@@ -186,10 +186,9 @@ namespace Intuit.FenriVex.BizLogic.Authentication
             {
                 logService.Error("QBORest::GetRealmListOAuth2(), Get realm list call failed, status code: " + resp.StatusCode.ToString());
 
-                // A non-success status the parser found no problem in is reported as Unknown, and
-                // the content is returned empty.
-                if (respMessage.oauthProbVal == QBORestClientHttpResponseMessage.OauthProblem.AllOk)
-                    respMessage.oauthProbVal = QBORestClientHttpResponseMessage.OauthProblem.Unknown;
+                // Any non-success status is reported as Unknown, replacing whatever the parser
+                // set, and the content is returned empty.
+                respMessage.oauthProbVal = QBORestClientHttpResponseMessage.OauthProblem.Unknown;
                 respMessage.IsStatusCodeSuccess = false;
 
                 return new Tuple<QBORestClientHttpResponseMessage, string>(respMessage, string.Empty);

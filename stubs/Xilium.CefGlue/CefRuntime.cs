@@ -118,8 +118,6 @@ namespace Xilium.CefGlue
 
     public class CefBrowserHost : IDisposable
     {
-        private double _zoomLevel;
-
         /// <summary>
         /// No browser is created, so no handler of the client is ever called.
         /// </summary>
@@ -151,14 +149,8 @@ namespace Xilium.CefGlue
         {
         }
 
-        public virtual double GetZoomLevel()
-        {
-            return _zoomLevel;
-        }
-
         public virtual void SetZoomLevel(double value)
         {
-            _zoomLevel = value;
         }
 
         public virtual void Dispose()

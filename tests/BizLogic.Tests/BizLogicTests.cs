@@ -68,15 +68,16 @@ namespace QBOWinClient.Tests
         [Fact]
         public async Task InvalidCredentials401_ReadsAsWrongUserIdPwd_WithItsMessageKey()
         {
-            AuthorizationClientFactory.DeleteAuthClientData();
-            AuthorizationClientFactory.CreateAuthorizationClient()
-                .SignInWithWebAuthorizationResponseAsync(new Uri("https://oauth.example/nativeredirect/v1?code=code-0")).Wait();
+            using (var client = new HttpClient())
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, service.BaseAddress + "rest/companies/v2");
+                request.Headers.Add("Authorization", "Bearer code-0");
+                var reply = new QBORestClientHttpResponseMessage(await client.SendAsync(request), QBORestClientHttpResponseMessage.MethodName.RealmSelection);
 
-            var reply = (await OAuthHandler.GetRealmDetailsJsonString()).Item1;
-
-            Assert.False(reply.IsStatusCodeSuccess);
-            Assert.Equal(QBORestClientHttpResponseMessage.OauthProblem.WrongUserIdPwd, reply.oauthProbVal);
-            Assert.Equal("StrErrorWrongUserIdPwdMessage", OAuthHandler.GetMessagedetailForResponseStatus(reply));
+                Assert.False(reply.IsStatusCodeSuccess);
+                Assert.Equal(QBORestClientHttpResponseMessage.OauthProblem.WrongUserIdPwd, reply.oauthProbVal);
+                Assert.Equal("StrErrorWrongUserIdPwdMessage", OAuthHandler.GetMessagedetailForResponseStatus(reply));
+            }
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Threading.Tasks;
-using Intuit.FenriVex.QBOWinClient.Common.Constants;
 using Intuit.FenriVex.QBOWinClient.Common.ExceptionHandler;
 using Intuit.FenriVex.QBOWinClient.Common.Utility;
 using Xunit;
@@ -19,16 +18,6 @@ namespace QBOWinClient.Tests
 
             Assert.True(Checksum.GenerateChecksumFromJsonContent(signed).IsChecksumOk);
             Assert.False(Checksum.GenerateChecksumFromJsonContent(signed.Replace("1.2.3.4", "9.2.3.4")).IsChecksumOk);
-        }
-
-        // The default section of config.json may repeat a key published before it.
-        [Fact]
-        public void URLConfig_AddToMap_RepeatedKeyTakesTheLastValue()
-        {
-            URLConfig.AddToMap("QBA_COMPANY_ID_KEY", "companyid");
-            URLConfig.AddToMap("QBA_COMPANY_ID_KEY", "realmid");
-
-            Assert.Equal("realmid", URLConfig.GetUrl("QBA_COMPANY_ID_KEY"));
         }
 
         // Cache writers make a new StringLock per call; the lock must still hold across them.

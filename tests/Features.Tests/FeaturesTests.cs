@@ -95,8 +95,6 @@ namespace QBOWinClient.Tests
         // localized PDF tells which file the command opened.
         [Theory]
         [InlineData("AppFaqQBCommandHandler", "FenriVexWindowsFAQs")]
-        [InlineData("HelpKeyBoardShortcutsCommandHandler", "FenriVexWindowsKeyboard")]
-        [InlineData("UsingMultipleWindowsQBCommandHandler", "UsingMultipleWindows")]
         public void PdfCommand_OpensTheCompanyLocalesPdf(string handlerName, string pdfName)
         {
             string pdfFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Pdf");

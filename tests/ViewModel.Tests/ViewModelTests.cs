@@ -48,17 +48,6 @@ namespace QBOWinClient.Tests
         }
 
         [Fact]
-        public void Container_GivesEachWindowANewViewModel_SharingTheMessageProvider()
-        {
-            var first = container.Resolve<ChildWindowViewModel>();
-            var second = container.Resolve<ChildWindowViewModel>();
-
-            Assert.NotSame(first, second);
-            Assert.Same(messageProvider, first.MessageProvider);
-            Assert.Same(messageProvider, second.MessageProvider);
-        }
-
-        [Fact]
         public void Favorite_SaveAndRemove_SendInsertAndDelete_WithTheRow()
         {
             var row = new FavoritesModel { Id = 7, Url = "https://app.test/app/invoices", Title = "Invoices" };

@@ -8,7 +8,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.View
     public partial class QBAnimation : UserControl
     {
         /// <summary>
-        /// Busy animation shown on the main shell while it waits; its look is defined in the XAML.
+        /// Busy animation shown on the main shell while it waits.
         /// </summary>
         public QBAnimation()
         {
