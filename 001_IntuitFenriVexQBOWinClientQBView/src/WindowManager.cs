@@ -278,8 +278,10 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                     if (_newUpdateInstalled != null)
                     {
                         MenuManager.IgnoreShortcutRequests = false;
-                        _newUpdateInstalled.Close();
+                        // Cleared before the close, so the dialog's Closed handler sees it answered.
+                        IWindow updatesDialog = _newUpdateInstalled;
                         _newUpdateInstalled = null;
+                        updatesDialog.Close();
                     }
                 }));
             }
@@ -317,9 +319,18 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                           _newUpdateInstalled = _uiFactory.Create<INewUpdateInstalled>();
                           if (_newUpdateInstalled != null)
                           {
-                              _newUpdateInstalled.Closed += (sender, e) => { MenuManager.IgnoreShortcutRequests = false; _newUpdateInstalled = null; };
                               NewUpdateInstalledWindow updatesDialogForInstallation = _newUpdateInstalled as NewUpdateInstalledWindow;
                               NewUpdateInstalledViewModel updatesDialogForInstallationViewModel = updatesDialogForInstallation.DataContext as NewUpdateInstalledViewModel;
+                              // Closed with the title-bar X, the dialog answers as its Cancel button does.
+                              _newUpdateInstalled.Closed += (sender, e) =>
+                              {
+                                  MenuManager.IgnoreShortcutRequests = false;
+                                  if (_newUpdateInstalled != null)
+                                  {
+                                      _newUpdateInstalled = null;
+                                      updatesDialogForInstallationViewModel.CancelCommand.Execute(null);
+                                  }
+                              };
                               bool InstallationStatus = (bool)(obj.Message);
                               if (InstallationStatus && updatesDialogForInstallationViewModel != null)
                               {
@@ -2666,8 +2677,15 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
         /// <param name="msg"></param>
         private void CloseMainWindowHandler(CloseMainWindowMessage msg)
         {
-            if (CloseMainWindowMessage.EventMessage.CloseAppCompletely.Equals(msg.MessageData))
+            if (CloseMainWindowMessage.EventMessage.CloseAppCompletely.Equals(msg.MessageData) ||
+                CloseMainWindowMessage.EventMessage.RESTART_CONTROLLER.Equals(msg.MessageData))
             {
+                if (CloseMainWindowMessage.EventMessage.RESTART_CONTROLLER.Equals(msg.MessageData) && Application.Current != null)
+                {
+                    // OnExit starts the client again, as after Restart now for an update.
+                    Application.Current.Properties.Add("isRestart", true);
+                }
+
                 this.WaitTillTasksCompletion();
 
                 if (_parent != null)
@@ -2680,7 +2698,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                 }
                 
             }
-            else if (CloseMainWindowMessage.EventMessage.SignOut.Equals(msg.MessageData))
+            else if (CloseMainWindowMessage.EventMessage.SignOut.Equals(msg.MessageData) ||
+                     CloseMainWindowMessage.EventMessage.FromRealmSelectionScreen.Equals(msg.MessageData))
             {
                 _mainWindowLoaded = false;
 
