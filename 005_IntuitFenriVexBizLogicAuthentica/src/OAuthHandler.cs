@@ -21,18 +21,19 @@ namespace Intuit.FenriVex.BizLogic.Authentication
         }
 
         /// <summary>
-        /// Hydrates the company. On success the realm becomes the one open, the web root the
-        /// hydration ended on becomes the base URI, and the listener is told the auth id, realm
-        /// and user name. Returns the cookies, the status, the service version and any swallowed
-        /// send error.
+        /// Hydrates the company. The realm becomes the one open before the request is sent, as
+        /// QBCefLaunch.SwitchCompany sets it, so the shell built meanwhile knows it. On success the
+        /// web root the hydration ended on becomes the base URI, and the listener is told the auth
+        /// id, realm and user name. Returns the cookies, the status, the service version and any
+        /// swallowed send error.
         /// </summary>
         public static async Task<Tuple<CookieCollection, QBORestClientHttpResponseMessage, string, Exception>> PerformOAuth2Hydration(string realmId, IAuthListener listener)
         {
+            UserInfo.SetRealmId(realmId);
             Tuple<CookieCollection, QBORestClientHttpResponseMessage, string, string, Exception> hydration = await CreateRestClient().OAuth2Hydration(realmId, string.Empty);
 
             if (hydration.Item2 != null && hydration.Item2.IsStatusCodeSuccess)
             {
-                UserInfo.SetRealmId(realmId);
                 if (!string.IsNullOrEmpty(hydration.Item4))
                 {
                     UserInfo.SetBaseUri(hydration.Item4);

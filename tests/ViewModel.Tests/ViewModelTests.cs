@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using Castle.Facilities.TypedFactory;
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
@@ -97,22 +98,26 @@ namespace QBOWinClient.Tests
             Assert.True(vm.SaveFavoritesCommand.CanExecute(null));
         }
 
-        // "refresh_toolbar" (sent after every company switch) rebuilds the favorites; the star must
-        // still follow a save and a removal afterwards.
+        // An interactive sign-in: opening a company starts its hydration, and the shell (shown on
+        // the LoginMessage) builds its toolbar before the hydrate reply; the toolbar must already
+        // know the company, list its stored favorites, and let the star save a new one.
         [Fact]
-        public void Toolbar_AfterRefresh_StarFollowsSaveAndRemove()
+        public void Toolbar_BuiltWhileTheOpenedCompanyHydrates_ListsItsFavorites_AndTheStarSavesOne()
         {
             UserInfo.SetRealmId(null);
-            var toolbar = container.Resolve<ToolbarViewModel>();
             UserInfo.SetUserName("user@app.test");
-            UserInfo.SetRealmId("123");
-            messageProvider.Notify(new ToolbarMessage("refresh_toolbar"));
+            UserInfo.realmSelection = new List<UserInfo.RealmDetail> { new UserInfo.RealmDetail("123", "Alpha", "https://app.test/", "") };
+            new LoginViewModel(factory, null).RealmSelectionCommand.Execute(null);
 
+            var toolbar = container.Resolve<ToolbarViewModel>();
+            Assert.True(SpinWait.SpinUntil(() => toolbar.FavoritesCollection != null, 5000));
+            Assert.Equal("Home", Assert.Single(toolbar.FavoritesCollection).FavoritesTitle);
+
+            var saved = Record<FavoritesDBMessage>();
             toolbar.SaveFavorites("https://app.test/app/invoices", "Invoices");
             Assert.True(toolbar.ShowSolidStar);
-
-            toolbar.RemoveFavoritesCommand.Execute(toolbar.FavoritesViewModel);
-            Assert.False(toolbar.ShowSolidStar);
+            var row = Assert.IsType<FavoritesModel>(Assert.Single(saved).Model);
+            Assert.Equal(new[] { "Invoices", "123", "user@app.test" }, new[] { row.Title, row.RealmId, row.UserName });
         }
 
         private class StoredFavorites : IFavoritesService
