@@ -208,12 +208,12 @@ namespace Intuit.FenriVex.QBOWinClient.Common.Utility
         }
 
         /// <summary>
-        /// Resources\Pdf\name.locale.pdf beside the executable (e.g. FAQs.fr-ca.pdf), else the
-        /// unlocalized Resources\Pdf\name.pdf; empty when neither exists.
+        /// HelpPdfs\name.locale.pdf in the documents folder, where the updater puts the help PDFs
+        /// (e.g. FAQs.fr-ca.pdf), else the unlocalized HelpPdfs\name.pdf; empty when neither exists.
         /// </summary>
         public static string GetLocalizedPdfFilePath(string fileName, string locale)
         {
-            string folder = Path.Combine(GetQBWinClientExePath(), "Resources", "Pdf");
+            string folder = Path.Combine(GetQBWinClientDocumentPath(), "HelpPdfs");
             if (!string.IsNullOrEmpty(locale))
             {
                 string localized = Path.Combine(folder, Path.GetFileNameWithoutExtension(fileName) + "." + locale + Path.GetExtension(fileName));

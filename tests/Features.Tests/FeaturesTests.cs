@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using Intuit.FenriVex.BizLogic.Authentication;
 using Intuit.FenriVex.QBOWinClient.Common.Messages;
+using Intuit.FenriVex.QBOWinClient.Common.Utility;
 using Intuit.FenriVex.QBOWinClient.Features.Analytics;
 using Intuit.FenriVex.QBOWinClient.Features.QBCommands;
 using Intuit.FenriVex.QBOWinClient.Features.QBNotification;
@@ -97,7 +98,7 @@ namespace QBOWinClient.Tests
         [InlineData("AppFaqQBCommandHandler", "FenriVexWindowsFAQs")]
         public void PdfCommand_OpensTheCompanyLocalesPdf(string handlerName, string pdfName)
         {
-            string pdfFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Pdf");
+            string pdfFolder = Path.Combine(UtilityMethods.GetQBWinClientDocumentPath(), "HelpPdfs");
             Directory.CreateDirectory(pdfFolder);
             string pdf = Path.Combine(pdfFolder, pdfName + ".fr-CA.pdf");
             string opened = Path.Combine(TestUtil.NewTempDir(), "opened");
