@@ -99,8 +99,9 @@ namespace QBOWinClient.Tests
         }
 
         // An interactive sign-in: opening a company starts its hydration, and the shell (shown on
-        // the LoginMessage) builds its toolbar before the hydrate reply; the toolbar must already
-        // know the company, list its stored favorites, and let the star save a new one.
+        // the LoginMessage) builds its toolbar without waiting for the hydrate reply (here none
+        // comes: the sign-in client is signed out); the toolbar must already know the company,
+        // list its stored favorites, and let the star save a new one.
         [Fact]
         public void Toolbar_BuiltWhileTheOpenedCompanyHydrates_ListsItsFavorites_AndTheStarSavesOne()
         {
