@@ -1665,10 +1665,10 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
             if (_parent != null)
             {
                 QBToolbarUserControl qbToolbar = ((MainWindow)_parent)._ToolbarFromXaml.Children[0] as QBToolbarUserControl;
+                qbToolbar.SaveAsUserControl._FavoritesButton.IsChecked = false;
 
                 if (qbToolbar != null)
                 {
-                    qbToolbar.SaveAsUserControl._FavoritesButton.IsChecked = false;
                     string qboMessage = string.Empty;
 
                     if ((msg != null) && (msg.Message != null))

@@ -270,17 +270,10 @@ namespace Intuit.FenriVex.BizLogic.Authentication
             }
             catch (Exception ex)
             {
-                // After a send failure resp is still the placeholder, whose failed status makes
-                // the exception go on to the caller.
+                // After a send failure resp is still the placeholder: the hydrate reads as failed
+                // and the exception is returned with it.
                 respMessage = new QBORestClientHttpResponseMessage(resp, QBORestClientHttpResponseMessage.MethodName.Hydrate);
-                if (respMessage.IsStatusCodeSuccess == false)
-                {
-                    throw ex;
-                }
-                else
-                {
-                    newException = ex;    
-                }
+                newException = ex;    
             }
 
             if (respMessage == null)

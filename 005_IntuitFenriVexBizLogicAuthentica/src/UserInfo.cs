@@ -18,7 +18,6 @@ namespace Intuit.FenriVex.BizLogic.Authentication
         private static string realmId = string.Empty;
         private static string baseUri = string.Empty;
         private static string currentCompanyLocale;
-        private static string previousCompanyLocale;
         private static Dictionary<string, bool> accountantRealms = new Dictionary<string, bool>();
 
         /// <summary>
@@ -131,18 +130,17 @@ namespace Intuit.FenriVex.BizLogic.Authentication
             return currentCompanyLocale;
         }
 
-        /// <summary>
-        /// The locale the page last reported; the one it replaces is kept as the previous one.
-        /// </summary>
         public static void SetCurrentCompanyLocale(string locale)
         {
-            previousCompanyLocale = currentCompanyLocale;
             currentCompanyLocale = locale;
         }
 
+        /// <summary>
+        /// The locale saved until now: read before SetCurrentCompanyLocale stores the new one.
+        /// </summary>
         public static string GetPreviousCompanyLocale()
         {
-            return previousCompanyLocale;
+            return currentCompanyLocale;
         }
 
         public static bool IsAccountant(string realm)

@@ -16,10 +16,7 @@ namespace Intuit.FenriVex.QBOWinClient.Common.Constants
         /// </summary>
         public static void AddToMap(string key, string value)
         {
-            lock (URLMap)
-            {
-                URLMap[key] = value;
-            }
+            URLMap[key] = value;
         }
 
         /// <summary>
@@ -28,18 +25,12 @@ namespace Intuit.FenriVex.QBOWinClient.Common.Constants
         public static string GetUrl(string key)
         {
             string value;
-            lock (URLMap)
-            {
-                return URLMap.TryGetValue(key, out value) ? value : null;
-            }
+            return URLMap.TryGetValue(key, out value) ? value : null;
         }
 
         public static bool isKeyPresent(string key)
         {
-            lock (URLMap)
-            {
-                return URLMap.ContainsKey(key);
-            }
+            return URLMap.ContainsKey(key);
         }
 
         /// <summary>

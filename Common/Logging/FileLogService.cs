@@ -18,7 +18,7 @@ namespace Intuit.FenriVex.QBOWinClient.Common.Logging
 
         public FileLogService(Type type)
         {
-            typeName = type != null ? type.FullName : string.Empty;
+            typeName = type.FullName;
         }
 
         private static string LogFilePath

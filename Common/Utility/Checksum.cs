@@ -27,7 +27,7 @@ namespace Intuit.FenriVex.QBOWinClient.Common.Utility
         {
             using (SHA256 sha = SHA256.Create())
             {
-                byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(text ?? string.Empty));
+                byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(text));
                 StringBuilder hex = new StringBuilder(hash.Length * 2);
                 foreach (byte b in hash)
                 {
@@ -44,7 +44,7 @@ namespace Intuit.FenriVex.QBOWinClient.Common.Utility
         /// </summary>
         public static Checksum GenerateChecksumFromJsonContent(string jsonContent)
         {
-            Match match = jsonContent != null ? checksumProperty.Match(jsonContent) : Match.Empty;
+            Match match = checksumProperty.Match(jsonContent);
             if (!match.Success || match.Groups[1].Length == 0)
             {
                 return new Checksum(false);

@@ -37,7 +37,7 @@ namespace Intuit.FenriVex.QBOWinClient.Common.Utility
         private class Releaser : IDisposable
         {
             private readonly string key;
-            private KeyLock keyLock;
+            private readonly KeyLock keyLock;
 
             public Releaser(string key, KeyLock keyLock)
             {
@@ -47,11 +47,6 @@ namespace Intuit.FenriVex.QBOWinClient.Common.Utility
 
             public void Dispose()
             {
-                if (keyLock == null)
-                {
-                    return;
-                }
-
                 Monitor.Exit(keyLock);
                 lock (locks)
                 {
@@ -61,7 +56,6 @@ namespace Intuit.FenriVex.QBOWinClient.Common.Utility
                         locks.Remove(key);
                     }
                 }
-                keyLock = null;
             }
         }
     }

@@ -56,17 +56,12 @@ namespace Intuit.FenriVex.QBOWinClient.Common.Utility
         }
 
         /// <summary>
-        /// Intuit\QBWinClient under the public documents folder (the user's documents where the
-        /// system has no public one). Not created here.
+        /// Intuit\QBWinClient under the public documents folder, as UpdateHelper writes there. Not
+        /// created here.
         /// </summary>
         public static string GetQBWinClientDocumentPath()
         {
-            string documents = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
-            if (string.IsNullOrEmpty(documents))
-            {
-                documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            }
-            return Path.Combine(documents, "Intuit", "QBWinClient");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Intuit", "QBWinClient");
         }
 
         /// <summary>

@@ -26,6 +26,8 @@ namespace CrashSite
         {
             this.storeFolder = storeFolder;
             Directory.CreateDirectory(storeFolder);
+            // Report ids go on from the reports already stored (1.xml, 2.xml, ...).
+            lastReportId = Directory.GetFiles(storeFolder, "*.xml").Length;
             listener.Prefixes.Add(prefix);
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();

@@ -1,7 +1,7 @@
 // Stands in for the sign-in service's client library (AuthorizationClient and its states and
 // events), which is not available here. Plain stand-in: there is no sign-in or activation service
 // behind it, and it never signs anybody in by itself.
-// - A new client is NotAuthorized (never left Activating), so the login page is loaded at once;
+// - A new client is NotAuthorized (never Activating), so the login page is loaded at once;
 //   Activate has nothing to wait for and reports completion straight away.
 // - CreateWebSignInRequest adds the OAuth 2.0 authorization request parameters (RFC 6749 4.1.1) to
 //   the sign-in page address.

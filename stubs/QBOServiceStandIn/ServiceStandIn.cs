@@ -8,7 +8,7 @@
 //   {"authId": "...", "companies": [{"realmId", "companyName", "baseUri", "status"}, ...]};
 //   each company's base address is this server.
 // - GET v1/company/<realm>/auth/hydrate opens a session for one of those companies: it sets a
-//   new session cookie and redirects to app/homepage (404 for a realm not in the list).
+//   new session cookie and redirects to app<gotopage> (404 for a realm not in the list).
 // - GET app/homepage answers 200 with the QBO-Version header to a known session cookie, 401
 //   otherwise.
 using System;
@@ -124,7 +124,7 @@ namespace QBOServiceStandIn
                 string session = Guid.NewGuid().ToString("N");
                 sessions.Add(session);
                 response.AppendCookie(new Cookie(SessionCookie, session, "/"));
-                response.Redirect(BaseAddress + "app/homepage");
+                response.Redirect(BaseAddress + "app" + request.QueryString["gotopage"]);
             }
             else
             {

@@ -138,12 +138,6 @@ namespace Squirrel
 
         public void CreateShortcutsForExecutable(string exeName, ShortcutLocation locations, bool updateOnly)
         {
-            string shortcut = DesktopShortcutPath(exeName);
-            if (updateOnly && !File.Exists(shortcut))
-            {
-                return;
-            }
-
             string exeDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             string target = Path.Combine(exeDir, exeName);
             var link = new ShellLink
@@ -154,7 +148,7 @@ namespace Squirrel
                 WorkingDirectory = exeDir,
                 Description = Path.GetFileNameWithoutExtension(exeName)
             };
-            link.Save(shortcut);
+            link.Save(DesktopShortcutPath(exeName));
         }
 
         public void RemoveShortcutsForExecutable(string exeName, ShortcutLocation locations)

@@ -212,33 +212,14 @@ namespace Xilium.CefGlue
 
     public class CefV8Context
     {
-        [ThreadStatic]
-        private static CefV8Context _current;
-
         private CefV8Value _global;
 
         /// <summary>
-        /// The context last entered on this thread and not yet exited, or null.
+        /// No context is ever current: there is no script engine.
         /// </summary>
         public static CefV8Context GetCurrentContext()
         {
-            return _current;
-        }
-
-        /// <summary>
-        /// Makes this the current context of the thread, as CEF does around a call into a
-        /// CefV8Handler; Exit clears it.
-        /// </summary>
-        public virtual bool Enter()
-        {
-            _current = this;
-            return true;
-        }
-
-        public virtual bool Exit()
-        {
-            _current = null;
-            return true;
+            return null;
         }
 
         public virtual CefV8Value GetGlobal()

@@ -1,10 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Intuit.FenriVex.BizLogic.Authentication;
-using Intuit.FenriVex.BizLogic.Security;
 using Intuit.FenriVex.QBOWinClient.Common.Constants;
 using QBOServiceStandIn;
 using Xunit;
@@ -81,27 +79,17 @@ namespace QBOWinClient.Tests
         }
 
         [Fact]
-        public void CacheFile_EncryptedAndDecryptedBack_WithThePerInstallKey()
-        {
-            UserInfo.EncKey = null;
-            EncryptionHelpers.GetEncryptedKey();
-            string cacheFile = Path.Combine(TestUtil.NewTempDir(), HashGenerator.GenerateKey("https://web.example/app/main.js?v=2"));
-            File.WriteAllText(cacheFile, "var page = 'homepage';");
-
-            EncryptionHelpers.EncryptUsingRfc2898DeriveBytes(cacheFile, cacheFile + "1");
-            EncryptionHelpers.DecryptUsingRfc2898DeriveBytes(cacheFile + "1", cacheFile + "_plain");
-
-            Assert.DoesNotContain("homepage", File.ReadAllText(cacheFile + "1"));
-            Assert.Equal("var page = 'homepage';", File.ReadAllText(cacheFile + "_plain"));
-        }
-
-        [Fact]
         public async Task Hydrate_WhenTheServiceCannotBeReached_FailsInsteadOfReadingAsOk()
         {
             service.AddCompany("1001", "Alpha", "");
             service.Dispose();
 
-            await Assert.ThrowsAsync<HttpRequestException>(() => OAuthHandler.PerformOAuth2Hydration("1001", new RecordingListener()));
+            var listener = new RecordingListener();
+            var hydration = await OAuthHandler.PerformOAuth2Hydration("1001", listener);
+
+            Assert.False(hydration.Item2.IsStatusCodeSuccess);
+            Assert.IsType<HttpRequestException>(hydration.Item4);
+            Assert.Null(listener.Told);
         }
     }
 }

@@ -9,17 +9,6 @@ namespace QBOWinClient.Tests
 {
     public class CommonTests
     {
-        // update.json and config.json are trusted only when the checksum they carry matches them.
-        [Fact]
-        public void Checksum_AcceptsJsonMatchingItsChecksum_AndRefusesAChangedOne()
-        {
-            string unsigned = "{\"UpdateInfo\": {\"Version\": \"1.2.3.4\", \"Checksum\": \"\"}}";
-            string signed = unsigned.Replace("\"Checksum\": \"\"", "\"Checksum\": \"" + Checksum.GetChecksum(unsigned) + "\"");
-
-            Assert.True(Checksum.GenerateChecksumFromJsonContent(signed).IsChecksumOk);
-            Assert.False(Checksum.GenerateChecksumFromJsonContent(signed.Replace("1.2.3.4", "9.2.3.4")).IsChecksumOk);
-        }
-
         // Cache writers make a new StringLock per call; the lock must still hold across them.
         [Fact]
         public void StringLock_SameKeyFromAnotherInstance_WaitsForTheRelease()

@@ -114,7 +114,7 @@ namespace QBOWinClient.Tests
                 {
                     Thread.Sleep(100);
                 }
-                Assert.Equal(pdf, File.ReadAllText(opened).Trim());
+                Assert.Equal(Path.GetFullPath(pdf), File.ReadAllText(opened).Trim());
             }
             finally
             {

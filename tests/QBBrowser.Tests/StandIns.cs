@@ -19,13 +19,6 @@ namespace QBOWinClient.Tests
     {
         public readonly List<CefProcessMessage> Sent = new List<CefProcessMessage>();
         public readonly RecordingHost Host = new RecordingHost();
-        public bool Popup;
-
-        public override bool IsPopup
-        {
-            get { return Popup; }
-        }
-
         public override CefBrowserHost GetHost()
         {
             return Host;
@@ -156,20 +149,11 @@ namespace QBOWinClient.Tests
         }
 
         /// <summary>
-        /// Sets a private static field or property: the values config.json would bring.
+        /// Sets a private static property: the values config.json would bring.
         /// </summary>
         public static void SetStatic(Type type, string name, object value)
         {
-            const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-            FieldInfo field = type.GetField(name, flags);
-            if (field != null)
-            {
-                field.SetValue(null, value);
-            }
-            else
-            {
-                type.GetProperty(name, flags).SetValue(null, value);
-            }
+            type.GetProperty(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
         }
 
         public static Dictionary<string, string> StaticDictionary(Type type, string name)

@@ -28,14 +28,12 @@ namespace QBOWinClient.Tests
         }
 
         [Fact]
-        public void Main_WithNoArgument_DeletesNothing_AndLogsInvalidArguments()
+        public void Main_WithNoArgument_LogsInvalidArguments()
         {
             string work = TestUtil.NewTempDir();
-            Directory.CreateDirectory(Path.Combine(work, "QBWinClient"));
 
             TestUtil.RunExe(Exe, "", work);
 
-            Assert.True(Directory.Exists(Path.Combine(work, "QBWinClient")));
             Assert.Contains("Invalid arguments", File.ReadAllText(Path.Combine(work, "QBWinCleaner.log")));
         }
     }

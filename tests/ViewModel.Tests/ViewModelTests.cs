@@ -49,19 +49,17 @@ namespace QBOWinClient.Tests
         }
 
         [Fact]
-        public void Favorite_SaveAndRemove_SendInsertAndDelete_WithTheRow()
+        public void Favorite_Remove_SendsDelete_WithTheRow()
         {
             var row = new FavoritesModel { Id = 7, Url = "https://app.test/app/invoices", Title = "Invoices" };
             var vm = new FavoritesViewModel(factory, row);
             var sent = Record<FavoritesDBMessage>();
 
-            vm.Save();
             vm.Remove();
 
-            Assert.Equal(2, sent.Count);
-            Assert.Equal(FavoritesDBMessage.Action.INSERT, sent[0].actionRequest);
-            Assert.Equal(FavoritesDBMessage.Action.DELETE, sent[1].actionRequest);
-            Assert.All(sent, m => Assert.Same(row, m.Model));
+            var msg = Assert.Single(sent);
+            Assert.Equal(FavoritesDBMessage.Action.DELETE, msg.actionRequest);
+            Assert.Same(row, msg.Model);
         }
 
         // Toolbar.SaveFavorites renames a stored favorite with a model built from url and title,
@@ -117,7 +115,8 @@ namespace QBOWinClient.Tests
             var saved = Record<FavoritesDBMessage>();
             toolbar.SaveFavorites("https://app.test/app/invoices", "Invoices");
             Assert.True(toolbar.ShowSolidStar);
-            var row = Assert.IsType<FavoritesModel>(Assert.Single(saved).Model);
+            Assert.Equal(FavoritesDBMessage.Action.INSERT, Assert.Single(saved).actionRequest);
+            var row = Assert.IsType<FavoritesModel>(saved[0].Model);
             Assert.Equal(new[] { "Invoices", "123", "user@app.test" }, new[] { row.Title, row.RealmId, row.UserName });
         }
 

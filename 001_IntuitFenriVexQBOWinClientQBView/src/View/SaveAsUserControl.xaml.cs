@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using Intuit.FenriVex.QBOWinClient.ViewModel;
 
 namespace Intuit.FenriVex.QBOWinClient.QBView.View
 {
@@ -14,6 +16,18 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.View
         public SaveAsUserControl()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The star is solid on a page already saved (ShowSolidStar). A click that opens the
+        /// popup saves as; a click that closes it does nothing more.
+        /// </summary>
+        private void FavoritesButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_FavoritesButton.IsChecked == true)
+            {
+                ((ToolbarViewModel)this.DataContext).ShowSaveAsPopupCommand.Execute(null);
+            }
         }
     }
 }

@@ -1,7 +1,6 @@
 namespace Intuit.FenriVex.BizLogic.Security
 {
-    using System.Security.Cryptography;
-    using System.Text;
+    using Intuit.FenriVex.QBOWinClient.Common.Utility;
 
     /// <summary>
     /// Names cache files after their URL.
@@ -9,21 +8,12 @@ namespace Intuit.FenriVex.BizLogic.Security
     public static class HashGenerator
     {
         /// <summary>
-        /// The SHA-256 of the UTF-8 text in lower-case hex: the same for the same text, and made
-        /// only of characters a file name may hold.
+        /// The SHA-256 of the UTF-8 text in lower-case hex (Checksum.GetChecksum): the same for the
+        /// same text, and made only of characters a file name may hold.
         /// </summary>
         public static string GenerateKey(string text)
         {
-            using (SHA256 sha256 = SHA256.Create())
-            {
-                StringBuilder key = new StringBuilder();
-                foreach (byte b in sha256.ComputeHash(Encoding.UTF8.GetBytes(text)))
-                {
-                    key.Append(b.ToString("x2"));
-                }
-
-                return key.ToString();
-            }
+            return Checksum.GetChecksum(text);
         }
     }
 }

@@ -1,6 +1,4 @@
-using System;
-using System.Security.Cryptography;
-using System.Text;
+using Intuit.FenriVex.QBOWinClient.Common.Utility;
 
 namespace Intuit.FenriVex.QBOWinClient.CrashReporter
 {
@@ -10,17 +8,13 @@ namespace Intuit.FenriVex.QBOWinClient.CrashReporter
     public class CrashCode
     {
         /// <summary>
-        /// Eight hex digits of the MD5 of "file name:line". The folder is left out, so the code
-        /// does not depend on where the build ran.
+        /// Eight upper-case hex digits of the checksum of "file name:line". The folder is left
+        /// out, so the code does not depend on where the build ran.
         /// </summary>
         public string Generate(string fileName, string lineNumber)
         {
             string name = fileName.Substring(fileName.LastIndexOfAny(new[] { '\\', '/' }) + 1);
-            using (MD5 md5 = MD5.Create())
-            {
-                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(name + ":" + lineNumber));
-                return BitConverter.ToString(hash, 0, 4).Replace("-", string.Empty);
-            }
+            return Checksum.GetChecksum(name + ":" + lineNumber).Substring(0, 8).ToUpperInvariant();
         }
     }
 }
