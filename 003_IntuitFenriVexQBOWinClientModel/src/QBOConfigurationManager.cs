@@ -918,11 +918,12 @@ namespace Intuit.FenriVex.QBOWinClient.Model
                         {
                             contents = sr.ReadToEnd();
                             // The checksum is computed on the decrypted text. If it fails, the
-                            // text is still returned to the caller, but configDictionary is left
-                            // unchanged.
+                            // text is dropped, so null is returned and the caller tries the next
+                            // location, and configDictionary is left unchanged.
                             if (!Checksum.GenerateChecksumFromJsonContent(contents).IsChecksumOk)
                             {
                                 logService.Error("QBOConfigurationManager::ReadConfigurationFile(), Tempered config File detected.");
+                                contents = null;
                             }
                             else
                             {

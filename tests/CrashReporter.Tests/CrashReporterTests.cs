@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -7,6 +8,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Xml;
 using CrashSite;
+using Intuit.FenriVex.CrashReporter.UploadCrash;
+using Intuit.FenriVex.QBOWinClient.CrashReporter;
 using Xunit;
 
 namespace QBOWinClient.Tests
@@ -79,8 +82,41 @@ namespace QBOWinClient.Tests
             }
         }
 
+
+        // The report id was given, but the zip cannot be sent: the caller must keep the zip.
+        // App.config points CrashReportUrl at the port used here.
+        [Fact]
+        public void Upload_WhenTheZipCannotBeSent_ReturnsNoReportId()
+        {
+            string work = TestUtil.NewTempDir();
+
+            using (new CrashSiteServer("http://localhost:8091/", Path.Combine(work, "site")))
+            {
+                string id = UploadCrashFactory.GetUploadCrashToVOC().AddRecord("f", "m", "1", "0000ABCD", "os", "Beta", "64", Path.Combine(work, "missing.zip"));
+
+                Assert.True(File.Exists(Path.Combine(work, "site", "1.xml")));
+                Assert.Equal("", id);
+            }
+        }
+
+        // SerializeUserInputs rewrites UserInformation.XML over the first pass's file.
+        [Fact]
+        public void XmlReport_WrittenOverALongerFile_IsReadable()
+        {
+            string file = Path.Combine(TestUtil.NewTempDir(), "UserInformation.XML");
+            File.WriteAllText(file, new string('x', 500));
+            var serializer = (Serializer)Activator.CreateInstance(typeof(Serializer).Assembly.GetType("Intuit.FenriVex.QBOWinClient.CrashReporter.XMLSerializer"), true);
+
+            serializer.SerializeData("short", file);
+
+            var doc = new XmlDocument();
+            doc.Load(file);
+            Assert.Equal("short", doc.DocumentElement.InnerText);
+        }
+
         [Fact]
         public void ReportCrash_DontSend_UploadsNothingAndRemovesTheTempFolder()
+
         {
             string work = TestUtil.NewTempDir();
 

@@ -20,7 +20,7 @@ namespace Intuit.FenriVex.CrashReporter.UploadCrash
 
         /// <summary>
         /// Returns the report id from the first request, or an empty string when either POST
-        /// answers with a status other than OK; most other failures are caught and print to the
+        /// answers with a status other than OK or fails; failures are caught and print to the
         /// console.
         /// </summary>
         public string AddRecord(string fileName, string functionName, string lineNumber, string crashCode, string os, string build, string windowsBit, 
@@ -97,7 +97,8 @@ namespace Intuit.FenriVex.CrashReporter.UploadCrash
                         foreach (XmlNode xnode in node)
                         {
                             // Throws if a CustomerReportAddRs node has no ReportID child; the
-                            // catch below then returns whatever id was already set.
+                            // catch below then returns an empty string.
+
                             sbnErrorId = xnode.SelectSingleNode("ReportID").InnerText;                            
                             break;
                         }                        
@@ -147,10 +148,11 @@ namespace Intuit.FenriVex.CrashReporter.UploadCrash
             catch (Exception ex)
             {
                 Console.WriteLine("Exception: {0}", ex.Message);
+                // A failed request or dump upload is a failed upload, whatever id was obtained.
+                return "";
             }
-            // Reached after success or after a caught exception, so a non-empty id does not prove
-            // the dump was uploaded.
             return sbnErrorId;
+
         }
         
     }

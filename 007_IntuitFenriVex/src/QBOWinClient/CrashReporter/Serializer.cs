@@ -61,9 +61,9 @@ namespace Intuit.FenriVex.QBOWinClient.CrashReporter
             {
                 var serializer = new System.Xml.Serialization.XmlSerializer(obj.GetType());
 
-                // OpenWrite does not truncate, so shorter output leaves stale bytes from an
-                // earlier file at the same path.
-                using (var stream = System.IO.File.OpenWrite(FilePath))
+                // Create truncates a file already at the path, so no stale bytes are left.
+                using (var stream = System.IO.File.Create(FilePath))
+
                 {
                     serializer.Serialize(stream, obj);
                 }

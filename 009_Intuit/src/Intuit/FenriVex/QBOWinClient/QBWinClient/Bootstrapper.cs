@@ -214,9 +214,10 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
         private void CopyDb(string source, string dest)
         {
 
-            // The template is looked up relative to the current working directory, not the folder
-            // returned by GetDbPath.
-            string sourcePath = Directory.GetCurrentDirectory();
+            // The template is looked up in the executable's folder, where the build puts it, not
+            // the folder returned by GetDbPath.
+            string sourcePath = UtilityMethods.GetQBWinClientExePath();
+
             sourcePath = Path.Combine(sourcePath, source);
 
             string destPath = GetDbPath(dest);
