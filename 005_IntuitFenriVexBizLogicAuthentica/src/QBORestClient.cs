@@ -166,7 +166,9 @@ namespace Intuit.FenriVex.BizLogic.Authentication
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, realmlistUri);
             HttpResponseMessage resp = new HttpResponseMessage();
 
-            foreach (string key in authorizationHeaders)
+            // With no authorization headers (signed out) the request goes without them, and the
+            // service's refusal is reported below as a failed status.
+            foreach (string key in authorizationHeaders ?? new System.Net.WebHeaderCollection())
             {
                 request.Headers.Add(key, authorizationHeaders[key]);
             }

@@ -233,9 +233,10 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             try
             {
                 List<ValidationResult> removed;
-                // Old errors for the property are removed first, so a now-valid value leaves no
-                // error.
-                _errors.TryRemove(propertyName, out removed);
+                // Old errors for the property are removed first, and the view told, so a
+                // now-valid value leaves no error shown.
+                if (_errors.TryRemove(propertyName, out removed))
+                    OnErrorsChanged(propertyName);
                 var results = new List<ValidationResult>();
                 var vc = new ValidationContext(this) { MemberName = propertyName };
                 // Stops when the value is valid or no result came back; otherwise only the first
@@ -248,9 +249,9 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                     return new List<ValidationResult>() { new ValidationResult((results[0].ErrorMessage)) };
                 });
 
-                // Raised only when an error is recorded. Clearing an error does not notify the
-                // view.
+                // Raised again once the new error is recorded.
                 OnErrorsChanged(propertyName);
+
             }
             catch (Exception ex)
             {

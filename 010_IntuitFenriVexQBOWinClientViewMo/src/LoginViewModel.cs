@@ -697,9 +697,16 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
         private void ProcessEnvSelection()
         {
              // _envSelectedId must be a key of envDict, or the lookup throws; EnvKeys is filled
-             // from the same keys so that the view offers only valid choices.
-             ConfigurationManager.AppSettings["QboBaseUrl"] = envDict[_envSelectedId];
-             ConfigurationManager.AppSettings["QboEnvironment"] = _envSelectedId;
+             // from the same keys so that the view offers only valid choices. The app settings are
+             // read-only at run time, so they are saved to the exe's configuration and reloaded.
+             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+             config.AppSettings.Settings.Remove("QboBaseUrl");
+             config.AppSettings.Settings.Add("QboBaseUrl", envDict[_envSelectedId]);
+             config.AppSettings.Settings.Remove("QboEnvironment");
+             config.AppSettings.Settings.Add("QboEnvironment", _envSelectedId);
+             config.Save(ConfigurationSaveMode.Modified);
+             ConfigurationManager.RefreshSection("appSettings");
+
         }
 
         public Visibility ProgressVisibility

@@ -79,7 +79,19 @@ namespace QBOWinClient.Tests
         }
 
         [Fact]
+        public async Task CompanyList_WhenSignedOut_IsAFailedStatus()
+        {
+            AuthorizationClientFactory.DeleteAuthClientData();
+
+            var list = await OAuthHandler.GetRealmDetailsJsonString();
+
+            Assert.False(list.Item1.IsStatusCodeSuccess);
+            Assert.Equal(string.Empty, list.Item2);
+        }
+
+        [Fact]
         public async Task Hydrate_WhenTheServiceCannotBeReached_FailsInsteadOfReadingAsOk()
+
         {
             service.AddCompany("1001", "Alpha", "");
             service.Dispose();

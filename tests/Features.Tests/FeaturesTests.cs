@@ -40,6 +40,38 @@ namespace QBOWinClient.Tests
             Assert.Equal(0, lightBoxes);
         }
 
+        // A view closed without unregistering: its handler must not keep it alive and running.
+        [Fact]
+        public void MessageProvider_DropsASubscriberNothingElseHolds()
+        {
+            var provider = new MessageProvider();
+            var names = new List<string>();
+            RegisterClosedView(provider, names);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            provider.Notify(new BrowserProcessMessage { MessageName = "zoomin" });
+
+            Assert.Empty(names);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void RegisterClosedView(MessageProvider provider, List<string> names)
+        {
+            provider.Register<BrowserProcessMessage>(new Subscriber { Names = names }.OnBrowser);
+        }
+
+        private class Subscriber
+        {
+            public List<string> Names;
+
+            public void OnBrowser(BrowserProcessMessage msg)
+            {
+                Names.Add(msg.MessageName);
+            }
+        }
+
+
         // Each native handler, built by name as QBCommandFactory builds it, sends the message its
         // receiver (WindowManager, QBCefLaunch) handles. Unknown menu ids reach the browser handler.
         [Theory]
@@ -87,10 +119,12 @@ namespace QBOWinClient.Tests
             }
         }
 
-        private static void Record<T>(IMessageProvider provider, List<object> sent)
+        // The provider holds its subscribers weakly: the list, which the test holds, is the target.
+        private static void Record<T>(IMessageProvider provider, List<object> sent) where T : class
         {
-            provider.Register<T>(m => sent.Add(m));
+            provider.Register<T>(sent.Add);
         }
+
 
         // Under Mono an executable file is "opened" by running it, so a script in place of the
         // localized PDF tells which file the command opened.

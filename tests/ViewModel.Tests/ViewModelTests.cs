@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Configuration;
 using System.Threading;
+
 using Castle.Facilities.TypedFactory;
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
@@ -91,8 +93,12 @@ namespace QBOWinClient.Tests
             Assert.NotNull(vm.GetErrors("FavoritesTitle"));
             Assert.False(vm.SaveFavoritesCommand.CanExecute(null));
 
+            var changed = new List<string>();
+            vm.ErrorsChanged += (s, e) => changed.Add(e.PropertyName);
             vm.FavoritesTitle = "Open invoices";
+            Assert.Equal(new[] { "FavoritesTitle" }, changed);
             Assert.False(vm.HasErrors);
+
             Assert.True(vm.SaveFavoritesCommand.CanExecute(null));
         }
 
@@ -120,7 +126,23 @@ namespace QBOWinClient.Tests
             Assert.Equal(new[] { "Invoices", "123", "user@app.test" }, new[] { row.Title, row.RealmId, row.UserName });
         }
 
+        // Read back from the saved configuration: Mono's RefreshSection does not reload the
+        // section, as .NET's does for the readers of ConfigurationManager.AppSettings.
+        [Fact]
+        public void Login_EnvironmentSelection_SwitchesTheBaseUrl()
+        {
+            var login = new LoginViewModel(factory, null);
+
+            login.EnvSelectedId = "QA";
+            var settings = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings;
+            login.EnvSelectedId = "Prod";
+
+            Assert.Equal("https://qa.accounts-app.example", settings["QboBaseUrl"].Value);
+            Assert.Equal("QA", settings["QboEnvironment"].Value);
+        }
+
         private class StoredFavorites : IFavoritesService
+
         {
             public IList<FavoritesModel> GetFavorites(string userName, string realmId)
             {

@@ -20,9 +20,9 @@ namespace Intuit.FenriVex.QBOWinClient.Features.Analytics
 		//        The URL is passed with an appID that corresponds to the account where the data needs to be logged.
 
 		//        This following code contains custom event tracking URLs for different environments
-		const String ANALYTICS_WEB_URL_QA = "http://analytics-dev.example/static/analytics/simbaAnalytics.html";
-		const String ANALYTICS_WEB_URL_STAGING = "http://analytics-dev.example/static/analytics/simbaAnalytics.html";
-		const String ANALYTICS_WEB_URL_PROD = "http://analytics.example/static/analytics/simbaAnalytics.html";
+		const String ANALYTICS_WEB_URL_QA = "https://analytics-dev.example/static/analytics/simbaAnalytics.html";
+		const String ANALYTICS_WEB_URL_STAGING = "https://analytics-dev.example/static/analytics/simbaAnalytics.html";
+		const String ANALYTICS_WEB_URL_PROD = "https://analytics.example/static/analytics/simbaAnalytics.html";
 
 		const String QA_TRACKING_APPID = "QA_TRACKING_APPID_PLACEHOLDER";
         const String STAGE_TRACKING_APPID = "STAGE_TRACKING_APPID_PLACEHOLDER";

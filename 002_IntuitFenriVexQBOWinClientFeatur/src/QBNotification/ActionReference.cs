@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 
 namespace Intuit.FenriVex.QBOWinClient.Features.QBNotification
 {
@@ -13,14 +14,28 @@ namespace Intuit.FenriVex.QBOWinClient.Features.QBNotification
             set;
         }
 
+        private MethodInfo Method
+        {
+            get;
+            set;
+        }
+
+        private Type DelegateType
+        {
+            get;
+            set;
+        }
+
         /// <summary>
-        /// This strong reference keeps the delegate alive, but liveness is judged solely by the
-        /// weak reference to its target.
+        /// Built again from the method and the weakly held target on each read, so the
+        /// subscription does not keep its target alive.
         /// </summary>
         public Delegate Target
         {
-            get;
-            private set;
+            get
+            {
+                return Delegate.CreateDelegate(this.DelegateType, this.WeakReference.Target, this.Method);
+            }
         }
 
         public bool IsAlive
@@ -34,7 +49,8 @@ namespace Intuit.FenriVex.QBOWinClient.Features.QBNotification
 
         public ActionReference(Delegate action)
         {
-            this.Target = action;
+            this.Method = action.Method;
+            this.DelegateType = action.GetType();
             // For a static method the delegate target is null, so IsAlive is false and the handler
             // is dropped at the next notify.
             this.WeakReference = new WeakReference(action.Target);
