@@ -40,12 +40,13 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
 
 		/// <summary>
 		/// Copies the new value into the base RichTextBox.Document; the cast to RichTextBox makes
-		/// this hit the base property, not the hiding one, so it does not recurse.
+		/// this hit the base property, not the hiding one, so it does not recurse. The base takes
+		/// no null, so a cleared value shows an empty document.
 		/// </summary>
 		public static void OnDocumentChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
 		{
 			var rtbe = (RichTextBox)obj;
-			rtbe.Document = (FlowDocument)args.NewValue;
+			rtbe.Document = (FlowDocument)args.NewValue ?? new FlowDocument();
 		}
 	}
 }

@@ -68,7 +68,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
         private IWindow _loginWindow;
         private IWindow _aboutDialog;
         private IWindow _productInfo;
-        private static int updateTaskCount = 0;
+        private static volatile int updateTaskCount = 0;
         private static bool isRehydrationWindowOpen = false;
         private QBCefLaunch _cefLaunch;
         private LoginMessage _msg;       
@@ -1055,6 +1055,10 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                 }
                 await this.childWindowTask;
                 this._windows.Clear();
+                // The close was cancelled above; with the children gone it is made again, and
+                // that pass cleans up and closes the shell.
+                this._parent.Close();
+                return;
             }
 
             // A fully loaded dirty page keeps the shell open and asks the page about its unsaved
@@ -3521,16 +3525,21 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
         /// </summary>
         private void AddToQueue(Task t)
         {
-            this.taskQueue.Enqueue(t);
-            WindowManager.updateTaskCount++;
-            if (this.taskQueue.Count == 1)
+            // The queue and the count are changed under one lock, here on the UI thread and in
+            // OnTaskCompletion on a pool thread.
+            lock (this.taskQueue)
             {
-                // The first continuation runs only when the task faults. The second is chained to
-                // that continuation and so runs in every case: it is cancelled when the task
-                // succeeds and still continues. This is how OnTaskCompletion fires exactly once
-                // per task.
-                t.ContinueWith(t1 => OnFaultedTask(t1), TaskContinuationOptions.OnlyOnFaulted).ContinueWith(_ => OnTaskCompletion());
-                t.Start();
+                this.taskQueue.Enqueue(t);
+                WindowManager.updateTaskCount++;
+                if (this.taskQueue.Count == 1)
+                {
+                    // The first continuation runs only when the task faults. The second is chained to
+                    // that continuation and so runs in every case: it is cancelled when the task
+                    // succeeds and still continues. This is how OnTaskCompletion fires exactly once
+                    // per task.
+                    t.ContinueWith(t1 => OnFaultedTask(t1), TaskContinuationOptions.OnlyOnFaulted).ContinueWith(_ => OnTaskCompletion());
+                    t.Start();
+                }
             }
         }
 
@@ -3568,13 +3577,16 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
         {
             try
             {
-                this.taskQueue.Dequeue();
-                WindowManager.updateTaskCount--;
-                if (this.taskQueue.Count > 0)
+                lock (this.taskQueue)
                 {
-                    Task t = this.taskQueue.ElementAt(0);
-                    t.ContinueWith(t1 => OnFaultedTask(t1), TaskContinuationOptions.OnlyOnFaulted).ContinueWith(_ => OnTaskCompletion());
-                    t.Start();
+                    this.taskQueue.Dequeue();
+                    WindowManager.updateTaskCount--;
+                    if (this.taskQueue.Count > 0)
+                    {
+                        Task t = this.taskQueue.ElementAt(0);
+                        t.ContinueWith(t1 => OnFaultedTask(t1), TaskContinuationOptions.OnlyOnFaulted).ContinueWith(_ => OnTaskCompletion());
+                        t.Start();
+                    }
                 }
             }
             catch (Exception arg)

@@ -251,7 +251,6 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
 
                 // Raised again once the new error is recorded.
                 OnErrorsChanged(propertyName);
-
             }
             catch (Exception ex)
             {

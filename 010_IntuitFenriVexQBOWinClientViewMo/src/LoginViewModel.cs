@@ -706,7 +706,6 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
              config.AppSettings.Settings.Add("QboEnvironment", _envSelectedId);
              config.Save(ConfigurationSaveMode.Modified);
              ConfigurationManager.RefreshSection("appSettings");
-
         }
 
         public Visibility ProgressVisibility

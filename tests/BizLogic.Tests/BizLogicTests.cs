@@ -91,7 +91,6 @@ namespace QBOWinClient.Tests
 
         [Fact]
         public async Task Hydrate_WhenTheServiceCannotBeReached_FailsInsteadOfReadingAsOk()
-
         {
             service.AddCompany("1001", "Alpha", "");
             service.Dispose();

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -82,7 +81,6 @@ namespace QBOWinClient.Tests
             }
         }
 
-
         // The report id was given, but the zip cannot be sent: the caller must keep the zip.
         // App.config points CrashReportUrl at the port used here.
         [Fact]
@@ -116,7 +114,6 @@ namespace QBOWinClient.Tests
 
         [Fact]
         public void ReportCrash_DontSend_UploadsNothingAndRemovesTheTempFolder()
-
         {
             string work = TestUtil.NewTempDir();
 

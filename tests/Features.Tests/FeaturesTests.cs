@@ -71,7 +71,6 @@ namespace QBOWinClient.Tests
             }
         }
 
-
         // Each native handler, built by name as QBCommandFactory builds it, sends the message its
         // receiver (WindowManager, QBCefLaunch) handles. Unknown menu ids reach the browser handler.
         [Theory]
@@ -124,7 +123,6 @@ namespace QBOWinClient.Tests
         {
             provider.Register<T>(sent.Add);
         }
-
 
         // Under Mono an executable file is "opened" by running it, so a script in place of the
         // localized PDF tells which file the command opened.

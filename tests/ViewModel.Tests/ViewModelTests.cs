@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Configuration;
 using System.Threading;
-
 using Castle.Facilities.TypedFactory;
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
@@ -98,7 +97,6 @@ namespace QBOWinClient.Tests
             vm.FavoritesTitle = "Open invoices";
             Assert.Equal(new[] { "FavoritesTitle" }, changed);
             Assert.False(vm.HasErrors);
-
             Assert.True(vm.SaveFavoritesCommand.CanExecute(null));
         }
 
@@ -142,7 +140,6 @@ namespace QBOWinClient.Tests
         }
 
         private class StoredFavorites : IFavoritesService
-
         {
             public IList<FavoritesModel> GetFavorites(string userName, string realmId)
             {

@@ -402,13 +402,14 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
 
             info.SetAsPopup(System.IntPtr.Zero, "FenriVex");
 
+            // Without an address no popup is made; the spinner is hidden either way.
             if (!string.IsNullOrEmpty(msg.MessageData))
             {
                 cefPopupBrowser = new QBCefBrowser(this, settings, msg.MessageData, _messageProvider);
+                cefPopupBrowser.CefCookieColl = cefCookieColl;
+                cefPopupBrowser.IsPopup = true;
+                cefPopupBrowser.Create(info);
             }
-            cefPopupBrowser.CefCookieColl = cefCookieColl;
-            cefPopupBrowser.IsPopup = true;
-            cefPopupBrowser.Create(info);
             ((QBCefBrowser)msg.Message).CefBrowser.SendProcessMessage(CefProcessId.Renderer, CefProcessMessage.Create("hideSpinner"));
         }
 
@@ -423,8 +424,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                 return;
             }
 
-            // The flag is cleared only on the success path. After a failed status or an exception,
-            // it stays true and later session_expired messages are ignored.
+            // The flag is cleared when this rehydration ends, whether it succeeded, failed or
+            // threw, so a later session_expired message tries again.
             sessionExpireFlag = true;
 
             try
@@ -462,6 +463,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                         msg.isMsgVisible = true;
                         msg.GeneralMessage = OAuthHandler.GetMessagedetailForResponseStatus(result.Item2);
                         _messageProvider.Notify(msg);
+                        sessionExpireFlag = false;
                         return;
                     }
 
@@ -496,6 +498,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
             }
             catch (Exception ex)
             {
+                sessionExpireFlag = false;
                 HandleHydrationException(ex);
             }
         }

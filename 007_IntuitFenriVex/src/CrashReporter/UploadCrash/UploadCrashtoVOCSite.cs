@@ -98,7 +98,6 @@ namespace Intuit.FenriVex.CrashReporter.UploadCrash
                         {
                             // Throws if a CustomerReportAddRs node has no ReportID child; the
                             // catch below then returns an empty string.
-
                             sbnErrorId = xnode.SelectSingleNode("ReportID").InnerText;                            
                             break;
                         }                        
@@ -152,7 +151,6 @@ namespace Intuit.FenriVex.CrashReporter.UploadCrash
                 return "";
             }
             return sbnErrorId;
-
         }
         
     }

@@ -63,7 +63,6 @@ namespace Intuit.FenriVex.QBOWinClient.CrashReporter
 
                 // Create truncates a file already at the path, so no stale bytes are left.
                 using (var stream = System.IO.File.Create(FilePath))
-
                 {
                     serializer.Serialize(stream, obj);
                 }

@@ -63,7 +63,6 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
     {
         public const string UPDATE_JSON = "update.json";
         public const string defaultServerUrl = "https://downloads.example/qbowinclient/download";
-
         public const string MENU_XML = "QBMenuDetails.xml";
         public const string CONFIG_JSON = "config.json";
         public const string QB_WIN_CLIENT_EXE = "QBWinClient.Exe";

@@ -217,7 +217,6 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
             // The template is looked up in the executable's folder, where the build puts it, not
             // the folder returned by GetDbPath.
             string sourcePath = UtilityMethods.GetQBWinClientExePath();
-
             sourcePath = Path.Combine(sourcePath, source);
 
             string destPath = GetDbPath(dest);
