@@ -4,7 +4,7 @@ using System.Reflection;
 namespace Intuit.FenriVex.QBOWinClient.Features.QBNotification
 {
     /// <summary>
-    /// Holds a subscriber delegate while tracking its target object only weakly.
+    /// Holds a subscriber's method while tracking its target object only weakly.
     /// </summary>
     public sealed class ActionReference
     {
