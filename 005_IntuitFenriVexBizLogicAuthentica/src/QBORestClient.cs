@@ -322,7 +322,7 @@ namespace Intuit.FenriVex.BizLogic.Authentication
                             letters_response = "https://silver-develop.qbo.vendor.example/";
                             break;
                         case QBOWebEnvironmentType.Silver_Master:
-                            letters_response = "https://silver-master.qbo.vendor.example";
+                            letters_response = "https://silver-master.qbo.vendor.example/";
                             break;
                         case QBOWebEnvironmentType.Silver_Release:
                             letters_response = "https://silver-release.qbo.vendor.example/";

@@ -82,8 +82,8 @@ namespace Intuit.FenriVex.BizLogic.Authentication
                 }
                 else
                 {
-                    // With two or fewer pieces the last piece is compared as is, quotes included.
-                    errorPart = authHeaderParts[authHeaderParts.Length - 1];
+                    // With two or fewer pieces the last piece is the only value; its quotes are dropped.
+                    errorPart = authHeaderParts[authHeaderParts.Length - 1].Trim('"');
 
                 }
 
@@ -108,8 +108,9 @@ namespace Intuit.FenriVex.BizLogic.Authentication
                         this.oauthProbVal = OauthProblem.WrongUserIdPwd;
                         break;
 
-                    // Unrecognised codes leave the problem as AllOk even though the status is 401.
+                    // Unrecognised codes are reported as Unknown.
                     default:
+                        this.oauthProbVal = OauthProblem.Unknown;
                         break;
                         
                 }
@@ -142,12 +143,13 @@ namespace Intuit.FenriVex.BizLogic.Authentication
         }
          
         /// <summary>
-        /// Only the status code is copied; the success flag and reason stay at their defaults.
+        /// The status code, its success (2xx) and its description are copied.
         /// </summary>
         public QBORestClientHttpResponseMessage(HttpWebResponse resp, MethodName method)
         {
             this.StatusCode = resp.StatusCode;
-            
+            this.IsStatusCodeSuccess = (int)resp.StatusCode >= 200 && (int)resp.StatusCode <= 299;
+            this.ReasonPhrase = resp.StatusDescription;
         }
     }
 }

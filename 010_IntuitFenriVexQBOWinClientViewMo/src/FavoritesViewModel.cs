@@ -66,6 +66,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                 Validate("FavoritesTitle", value.Trim());
                 _favoritesModel.Title = value;
                 OnPropertyChanged("FavoritesTitle");
+                OnPropertyChanged("IsButtonEnabled");
                 // Marks the edit so the parameterless Update sends it when closing.
                 IsDirty = true;
             }

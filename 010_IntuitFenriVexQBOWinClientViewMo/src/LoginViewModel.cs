@@ -286,8 +286,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             // IsAuthenticationInProgress.
             if (UserInfo.realmSelection != null && UserInfo.realmSelection.Count > 0)
             {
-                // On failure this flag stays true, because it is only reset on the success path
-                // below.
+                // Reset on the success path below, and after a failure at the end.
                 IsAuthenticationInProgress = true;
                 try
                 {
@@ -393,6 +392,18 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                     // Any exception during selection is tracked as a possible crash, together with
                     // its message and stack trace.
                     QBAnalyticsWebTracker.Instance.TrackEvent(QBDAnalyticsEvent.CATEGORY_LOGIN, QBDAnalyticsEvent.ACTION_APP_MAY_HAVE_CRASHED, UtilityMethods.GetAppCrashSegment(ex.Message, ex.StackTrace));
+                }
+
+                // A failed selection is no longer in progress; one started from the grid lets the
+                // user go back or open a company again.
+                IsAuthenticationInProgress = false;
+                if (isLoadingRealmSelection)
+                {
+                    isLoadingRealmSelection = false;
+                    BackButtonEnabled = true;
+                    OpenCompanyButtonEnabled = true;
+                    OnPropertyChanged("OpenCompanyButtonEnabled");
+                    OnPropertyChanged("BackButtonEnabled");
                 }
             }
         }
@@ -656,9 +667,8 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                 // never reports false after any write.
                 _realmGridEnabled = true;
 
-                // A false from the view starts the realm selection only once;
-                // isLoadingRealmSelection is cleared only after a successful hydration, so a
-                // failed attempt keeps further false writes from starting another.
+                // A false from the view starts the realm selection only once at a time;
+                // isLoadingRealmSelection is cleared when the selection succeeds or fails.
                 if (value == false && this.isLoadingRealmSelection == false)
                 {
                     isLoadingRealmSelection = true;

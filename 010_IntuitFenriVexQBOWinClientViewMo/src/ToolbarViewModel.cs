@@ -620,7 +620,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
             }
 
             // Check to see if we have a current collection, used to determine if this is a Save As or Edit action
-            FavoritesViewModel currentFavoritesVMInStore = FavoritesCollection.FirstOrDefault(favorite => favorite.Url == url);
+            FavoritesViewModel currentFavoritesVMInStore = FavoritesCollection?.FirstOrDefault(favorite => favorite.Url == url);
             FavoritesModel favoritesModel;
             if ( currentFavoritesVMInStore == null )
             {
@@ -649,7 +649,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
         public void SaveFavorites(String url, String title)
         {
             // Check to see if we have a current collection 
-            FavoritesViewModel currentFavoritesVMInStore = FavoritesCollection.FirstOrDefault(favorite => favorite.Url == url);
+            FavoritesViewModel currentFavoritesVMInStore = FavoritesCollection?.FirstOrDefault(favorite => favorite.Url == url);
             // RealmId and UserName come from the current session, so the favorite is stored per
             // user and per company.
             FavoritesModel favoritesModel = new FavoritesModel() { Url = url,
@@ -664,7 +664,7 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                 // A new item is saved before it is added. Adding it raises CollectionChanged,
                 // which lights the star.
                 FavoritesViewModel.Save();
-                FavoritesCollection.Add(FavoritesViewModel);
+                FavoritesCollection?.Add(FavoritesViewModel);
             }
             else
             {

@@ -76,6 +76,12 @@ namespace QBOWinClient.Tests
                 Assert.Equal(QBORestClientHttpResponseMessage.OauthProblem.WrongUserIdPwd, reply.oauthProbVal);
                 Assert.Equal("StrErrorWrongUserIdPwdMessage", OAuthHandler.GetMessagedetailForResponseStatus(reply));
             }
+
+            // A header with the error code as its only parameter.
+            var alone = new HttpResponseMessage(System.Net.HttpStatusCode.Unauthorized);
+            alone.Headers.WwwAuthenticate.Add(new System.Net.Http.Headers.AuthenticationHeaderValue("OAuth", "oauth_problem=\"xoauth_invalid_credentials\""));
+            Assert.Equal(QBORestClientHttpResponseMessage.OauthProblem.WrongUserIdPwd,
+                new QBORestClientHttpResponseMessage(alone, QBORestClientHttpResponseMessage.MethodName.RealmSelection).oauthProbVal);
         }
 
         [Fact]

@@ -124,6 +124,20 @@ namespace QBOWinClient.Tests
             Assert.Equal(new[] { "Invoices", "123", "user@app.test" }, new[] { row.Title, row.RealmId, row.UserName });
         }
 
+        // A company opened from the grid whose hydration fails (signed out here).
+        [Fact]
+        public void Login_FailedRealmSelection_LetsTheUserGoBackOrRetry()
+        {
+            UserInfo.realmSelection = new List<UserInfo.RealmDetail> { new UserInfo.RealmDetail("123", "Alpha", "https://app.test/", ""), new UserInfo.RealmDetail("456", "Beta", "https://app.test/", "") };
+            var login = new LoginViewModel(factory, null);
+
+            login.RealmGridEnabled = false;
+
+            Assert.True(SpinWait.SpinUntil(() => login.BackButtonEnabled, 5000));
+            Assert.True(login.OpenCompanyButtonEnabled);
+            Assert.False(login.IsAuthenticationInProgress);
+        }
+
         // Read back from the saved configuration: Mono's RefreshSection does not reload the
         // section, as .NET's does for the readers of ConfigurationManager.AppSettings.
         [Fact]

@@ -42,7 +42,7 @@ namespace Intuit.FenriVex.QBOWinClient.Features.QBNotification
         {
             get
             {
-                return this.WeakReference.IsAlive;
+                return this.Method.IsStatic || this.WeakReference.IsAlive;
             }
         }
 
@@ -51,8 +51,7 @@ namespace Intuit.FenriVex.QBOWinClient.Features.QBNotification
         {
             this.Method = action.Method;
             this.DelegateType = action.GetType();
-            // For a static method the delegate target is null, so IsAlive is false and the handler
-            // is dropped at the next notify.
+            // A static method has no target; it stays alive.
             this.WeakReference = new WeakReference(action.Target);
         }
     }
