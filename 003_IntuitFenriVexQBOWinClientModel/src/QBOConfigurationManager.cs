@@ -958,9 +958,10 @@ namespace Intuit.FenriVex.QBOWinClient.Model
             catch (Exception exp)
             {
                 // Decryption, read and parse errors are logged and swallowed. Any text already
-                // read is still returned.
+                // read is dropped, so the caller tries the next location.
                 logService.Error("QBOConfigurationManager::ReadConfigurationFile(), Suppressing Exception, Unable to read the config File:" + configFileName);
                 ExceptionHandlerModel.HandleModelException(exp, "QBOConfigurationManager");
+                contents = null;
             }
 
             // The temporary plain copy is removed on every path after a decryption attempt,

@@ -122,8 +122,8 @@ namespace Intuit.FenriVex.QBOWinClient.Model
         /// <returns></returns>
         private static bool ClearCache(ClearCacheOptions option)
         {
-            // Starts true, so an unhandled option or a caught exception still reports success and
-            // does not trigger a retry.
+            // Starts true, so an unhandled option still reports success and does not trigger a
+            // retry; a caught exception reports failure.
             bool resultVal = true;
             try
             {
@@ -165,6 +165,7 @@ namespace Intuit.FenriVex.QBOWinClient.Model
             catch (Exception ex)
             {
                 ExceptionHandlerModel.HandleModelException(ex, "QBWebCacheManager");
+                resultVal = false;
             }
             return resultVal;
         }

@@ -112,6 +112,17 @@ namespace QBOWinClient.Tests
             Assert.Equal("short", doc.DocumentElement.InnerText);
         }
 
+        // With no client log file the report is sent without it.
+        [Fact]
+        public void ReportCrash_Send_WithoutTheClientLog_StillUploads()
+        {
+            string work = TestUtil.NewTempDir();
+
+            Assert.Contains("pressed sendButton", ReportCrash(work, "sendButton", "no log"));
+
+            Assert.True(File.Exists(Path.Combine(work, "site", "1.zip")));
+        }
+
         [Fact]
         public void ReportCrash_DontSend_UploadsNothingAndRemovesTheTempFolder()
         {

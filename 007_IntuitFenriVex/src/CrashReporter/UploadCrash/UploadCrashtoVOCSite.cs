@@ -62,6 +62,7 @@ namespace Intuit.FenriVex.CrashReporter.UploadCrash
                 requestHeader.ContentLength = headerBytes.Length;
                 Stream strm = requestHeader.GetRequestStream();
                 strm.Write(headerBytes, 0, headerBytes.Length);
+                strm.Close();
 
                 // SBN Request to get the token
                 using (HttpWebResponse headerResponse = (HttpWebResponse)requestHeader.GetResponse())
@@ -131,6 +132,7 @@ namespace Intuit.FenriVex.CrashReporter.UploadCrash
 
                 Stream strmings = requestHeaderr.GetRequestStream();
                 strmings.Write(headerByte, 0, headerByte.Length);
+                strmings.Close();
 
                 // SBN Request to update the crashdump               
                 using (HttpWebResponse response = (HttpWebResponse)requestHeaderr.GetResponse())

@@ -183,9 +183,14 @@ namespace Intuit.FenriVex.QBOWinClient.CrashReporter
                     // copy the log file to the crash report folder.
                     string sourceLogPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\Intuit\\QBWinClient\\Log\\QBWinclient.log";
                     string dstLogPath = ConfigData.FolderPath + "\\QBWinclient.log";
-                    // Throws if the log file is missing, which jumps to the catch block and skips
-                    // the upload entirely.
-                    System.IO.File.Copy(sourceLogPath, dstLogPath);
+                    // A missing or locked log file is left out; the report is still sent.
+                    try
+                    {
+                        System.IO.File.Copy(sourceLogPath, dstLogPath);
+                    }
+                    catch (IOException)
+                    {
+                    }
 
                     // Package the Zip file.
                     string osMode = "32";

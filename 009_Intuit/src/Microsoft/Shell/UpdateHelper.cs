@@ -424,6 +424,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
                 {
                     DownloadGlobalEntities();
                 }
+                return true;
             }
             catch (Exception ex)
             {
@@ -446,8 +447,10 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
             {
                 Trace.TraceInformation(string.Format("Downloading - {0}", url));
                 Uri finalUrl = new Uri(url);
-                WebClient updater = new WebClient();
-                updater.DownloadFile(finalUrl, localPath);
+                using (WebClient updater = new WebClient())
+                {
+                    updater.DownloadFile(finalUrl, localPath);
+                }
                 Trace.TraceInformation("Download Completed.");
                 return true;
             }

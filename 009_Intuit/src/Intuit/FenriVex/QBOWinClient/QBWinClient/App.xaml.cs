@@ -199,8 +199,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
             // instead, so the running version's files are never deleted.
             if (versionFolderName != currentDirName)
             {
-                versionFolderName = currentDirName;
                 UpdateHelper.Info(String.Format("Current Directory Name: {0} & Current Version folder name: {1} are not same.", currentDirName, versionFolderName));
+                versionFolderName = currentDirName;
             }
 
             // Delete any app folders that are not the current version
@@ -290,22 +290,19 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
                 {
                     UpdateHelper.Info("Checking if new update available...");
 
-                    //*Get latest release here - instead of downloading/applying all releases*/
+                    //*Get latest release here - its version is the one logged and started*/
                     if (info.ReleasesToApply.Any())
                     {
-                        // Only the highest version in ReleasesToApply is downloaded, so
-                        // intermediate releases are skipped.
                         var releaseToApply = info.ReleasesToApply.OrderBy(x => x.Version).Last();
 
-                        // Download the latest available release
+                        // Download every pending release, as ApplyReleases applies the whole list
+                        // (a chain of delta packages needs each of them).
 
                         UpdateHelper.Info(String.Format("update available. version: {0}", releaseToApply.Version.Version.ToString()));
                         UpdateHelper.Info(String.Format("Downloading Release. version: {0}", releaseToApply.Version.Version.ToString()));
-                        await mgr.DownloadReleases(new[] { releaseToApply });
-                        // Apply the downloaded release
+                        await mgr.DownloadReleases(info.ReleasesToApply);
+                        // Apply the downloaded releases
                         UpdateHelper.Info(String.Format("Applying release version: {0} ", releaseToApply.Version.Version.ToString()));
-                        // Receives the whole update info, while only the highest release was
-                        // downloaded above.
                         await mgr.ApplyReleases(info);
                         // Relaunch our application
                         UpdateHelper.Info(String.Format("Updating App. version: {0} ", releaseToApply.Version.Version.ToString()));
