@@ -59,7 +59,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
 
         public Menu GetMainMenu()
         {
-            Menu Menues = MenuBuilder.GetMainMenu();
+            // With no builder for the configured type the menu is empty, as with no menu file.
+            Menu Menues = MenuBuilder?.GetMainMenu() ?? new Menu();
             return Menues;
 
         }
@@ -68,7 +69,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
         {
             // A builder with no menu file gives null; callers get an empty list, so the main
             // window shows an empty menu.
-            return MenuBuilder.GetMenuItems() ?? new List<MenuItem>();
+            return MenuBuilder?.GetMenuItems() ?? new List<MenuItem>();
         }
 
         Menu ApplyStylesToMenu(Menu menu)

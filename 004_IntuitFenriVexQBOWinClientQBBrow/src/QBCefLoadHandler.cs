@@ -43,9 +43,9 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
         /// <param name="httpStatusCode">HTTP status code of the load</param>
         protected override void OnLoadEnd(CefBrowser browser, CefFrame frame, int httpStatusCode)
         {
-            // Every frame's load end in the login browser sends these messages, so they can fire
-            // more than once per page.
-            if (_core.isLoginBrowser)
+            // Only the main frame's load end in the login browser sends these messages, once per
+            // page.
+            if (_core.isLoginBrowser && frame.IsMain)
             {
                 BrowserProcessMessage msg = new BrowserProcessMessage();
                 msg.MessageName = "ShowLoginPage";

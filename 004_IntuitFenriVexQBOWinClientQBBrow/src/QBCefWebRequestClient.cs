@@ -161,6 +161,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                 ExceptionHandlerCEF.HandleCachingException(ex, "QBCefWebRequestClient");
                 dataStream.Close();
                 HandleRequestClientError();
+                // CEF still waits for the headers; reading them finds the failure.
+                resHandler.ResponseHeadersReadyCallBack.Continue();
             }
         }
 

@@ -176,6 +176,14 @@ namespace Xilium.CefGlue
             get { return _v8Context ?? (_v8Context = new CefV8Context()); }
         }
 
+        /// <summary>
+        /// A browser here has only its main frame.
+        /// </summary>
+        public virtual bool IsMain
+        {
+            get { return true; }
+        }
+
         public virtual void LoadUrl(string url)
         {
             _url = url;

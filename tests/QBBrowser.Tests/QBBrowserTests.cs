@@ -294,9 +294,10 @@ namespace QBOWinClient.Tests
             return response;
         }
 
-        // A request that fails without any response still lets CEF go on.
+        // A request that fails without any response, or whose body could not be copied, still
+        // lets CEF go on.
         [Fact]
-        public void FailedRequestWithoutResponse_StillContinues()
+        public void FailedRequest_WithoutResponseOrBody_StillContinues()
         {
             var handler = new QBCefWebRequestHandler(app, core);
             var request = new CefRequest { Url = App.Base + "/js/unreachable.js", Method = "GET" };
@@ -306,6 +307,19 @@ namespace QBOWinClient.Tests
             var client = (CefUrlRequestClient)res.GetType().GetField("CefUrlRequestClient", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(res);
 
             Cef.Call(client, "OnRequestComplete", new FinishedUrlRequest(default(CefUrlRequestStatus), null));
+
+            Assert.Equal(1, headersReady.Continued);
+
+            // One whose body could not be copied.
+            res = (CefResourceHandler)Cef.Call(handler, "GetResourceHandler", browser, browser.GetMainFrame(), request);
+            headersReady = new RecordingCallback();
+            Cef.Call(res, "ProcessRequest", request, headersReady);
+            client = (CefUrlRequestClient)res.GetType().GetField("CefUrlRequestClient", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(res);
+            var done = new FinishedUrlRequest(CefUrlRequestStatus.Success, new CefResponse { Status = 200 });
+            var unreadable = new MemoryStream();
+            unreadable.Close();
+            Cef.Call(client, "OnDownloadData", done, unreadable);
+            Cef.Call(client, "OnRequestComplete", done);
 
             Assert.Equal(1, headersReady.Continued);
         }

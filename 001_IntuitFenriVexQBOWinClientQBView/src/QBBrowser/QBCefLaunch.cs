@@ -83,9 +83,9 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
 
         public void LaunchMainShellBrowser(Window window, string url, CookieCollection cookieColl, int height, bool relaunch = false)
         {
-            // Only one shell browser exists per instance. A later call returns early, even with
-            // relaunch set, because _shellbrowser is already assigned.
-            if (_shellbrowser != null)
+            // Only one shell browser exists per instance. A later call returns early unless
+            // relaunch is set, which replaces the existing browser below.
+            if (_shellbrowser != null && !relaunch)
             {
                 return;
             }
