@@ -209,28 +209,34 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                     // "RealmCollection". A SelectedId change fired meanwhile runs
                     // OnSwitchCompanies down its silent branch.
                     silent_refresh = true;
-                    // Refresh the favorites list
-                    if (FavoritesService != null)
+                    try
                     {
-                        // Query the service for the user's favorites
-                        IList<FavoritesModel> favoritesModel = FavoritesService.GetFavorites(UserInfo.GetUserName(), UserInfo.GetRealmId());
-                        // The result is materialized once with ToList, so the collection and the
-                        // menu message share the same view model instances.
-                        List<FavoritesViewModel> favViewModels = favoritesModel.Select(favoriteModel => new FavoritesViewModel(_factory, favoriteModel)).ToList();
+                        // Refresh the favorites list
+                        if (FavoritesService != null)
+                        {
+                            // Query the service for the user's favorites
+                            IList<FavoritesModel> favoritesModel = FavoritesService.GetFavorites(UserInfo.GetUserName(), UserInfo.GetRealmId());
+                            // The result is materialized once with ToList, so the collection and the
+                            // menu message share the same view model instances.
+                            List<FavoritesViewModel> favViewModels = favoritesModel.Select(favoriteModel => new FavoritesViewModel(_factory, favoriteModel)).ToList();
 
-                        // Update the collection
-                        FavoritesCollection = new ObservableCollection<FavoritesViewModel>(favViewModels);
-                        FavoritesCollection.CollectionChanged += OnFavoritesCollectionChanged;
-                        DynamicMenuMessage msgObj = new DynamicMenuMessage(favViewModels, DynamicMenuMessage.Action.ADD, DynamicMenuMessage.Type.FAVORITESLIST);
-                        MessageProvider.Notify(msgObj);
-                        OnPropertyChanged("FavoritesCollection");
+                            // Update the collection
+                            FavoritesCollection = new ObservableCollection<FavoritesViewModel>(favViewModels);
+                            FavoritesCollection.CollectionChanged += OnFavoritesCollectionChanged;
+                            DynamicMenuMessage msgObj = new DynamicMenuMessage(favViewModels, DynamicMenuMessage.Action.ADD, DynamicMenuMessage.Type.FAVORITESLIST);
+                            MessageProvider.Notify(msgObj);
+                            OnPropertyChanged("FavoritesCollection");
+                        }
+                        // The company list is rebuilt after favorites, while silent_refresh is still
+                        // true.
+                        OnToolbarUserControlLoaded();
                     }
-                    // The company list is rebuilt after favorites, while silent_refresh is still
-                    // true.
-                    OnToolbarUserControlLoaded();
-                    // This reset is skipped if anything above throws. The flag then stays set
-                    // until OnSwitchCompanies clears it.
-                    silent_refresh = false;
+                    finally
+                    {
+                        // Cleared even if the refresh throws, so a later company selection
+                        // still switches.
+                        silent_refresh = false;
+                    }
                     break;
 
                 case "disable_toolbar":
