@@ -82,7 +82,8 @@ namespace Intuit.FenriVex.BizLogic.Authentication
                 }
                 else
                 {
-                    // With two or fewer pieces the last piece is the only value; its quotes are dropped.
+                    // With two or fewer pieces the last piece is the only value; its quotes are
+                    // dropped.
                     errorPart = authHeaderParts[authHeaderParts.Length - 1].Trim('"');
 
                 }
