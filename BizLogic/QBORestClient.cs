@@ -209,7 +209,7 @@ namespace Intuit.FenriVex.BizLogic.Authentication
         /// <example>OAuth2Hydration().Result.Item1.ToString() will give you the cookie collection</example>
         /// <example>OAuth2Hydration().Result.Item2.ToString() will give you the http response message</example>
         /// <example>OAuth2Hydration().Result.Item3.ToString() will give you the QBO version</example>
-        /// <example>OAuth2Hydration().Result.Item4.ToString() will give you the letters_response</example>
+        /// <example>OAuth2Hydration().Result.Item4.ToString() will give you the base URI</example>
         /// <example>OAuth2Hydration().Result.Item5.ToString() will give you either the exception or null</example>
         public async Task<Tuple<CookieCollection, QBORestClientHttpResponseMessage, string, string, Exception>> OAuth2Hydration(string strRealmId, string userRealm)
         {
@@ -287,17 +287,17 @@ namespace Intuit.FenriVex.BizLogic.Authentication
                 // This is the request's address, which the handler can update to the final one
                 // after redirects.
                 Uri lastUri = request.RequestUri;
-                string letters_response = String.Empty;
+                string baseUri = String.Empty;
                 if (lastUri != null)
                 {
-                    letters_response = lastUri.ToString();
+                    baseUri = lastUri.ToString();
                 }
 
-                if (letters_response.Contains("/app/homepage"))
+                if (baseUri.Contains("/app/homepage"))
                 {
                     // Keeps everything before "app/homepage", leaving the web root with its
                     // trailing slash.
-                    letters_response = letters_response.Substring(0, letters_response.IndexOf("app/homepage"));
+                    baseUri = baseUri.Substring(0, baseUri.IndexOf("app/homepage"));
                 }
                 else
                 {
@@ -306,26 +306,26 @@ namespace Intuit.FenriVex.BizLogic.Authentication
                     switch (this._webEnv.EnvironmentType)
                     {
                         case QBOWebEnvironmentType.Prod:
-                            letters_response = "https://qbo.vendor.example/";
+                            baseUri = "https://qbo.vendor.example/";
                             break;
                         case QBOWebEnvironmentType.QA:
                         case QBOWebEnvironmentType.QA2:
-                            letters_response = "https://qa.qbo.vendor.example/";
+                            baseUri = "https://qa.qbo.vendor.example/";
                             break;
                         case QBOWebEnvironmentType.E2E:
-                            letters_response = "https://e2e.qbo.vendor.example/";
+                            baseUri = "https://e2e.qbo.vendor.example/";
                             break;
                         case QBOWebEnvironmentType.Golden:
-                            letters_response = "https://golden.qbo.vendor.example/";
+                            baseUri = "https://golden.qbo.vendor.example/";
                             break;
                         case QBOWebEnvironmentType.Silver_Develop:
-                            letters_response = "https://silver-develop.qbo.vendor.example/";
+                            baseUri = "https://silver-develop.qbo.vendor.example/";
                             break;
                         case QBOWebEnvironmentType.Silver_Master:
-                            letters_response = "https://silver-master.qbo.vendor.example/";
+                            baseUri = "https://silver-master.qbo.vendor.example/";
                             break;
                         case QBOWebEnvironmentType.Silver_Release:
-                            letters_response = "https://silver-release.qbo.vendor.example/";
+                            baseUri = "https://silver-release.qbo.vendor.example/";
                             break;
                     }
                 }
@@ -365,10 +365,10 @@ namespace Intuit.FenriVex.BizLogic.Authentication
             // After a swallowed send error the web address is cleared so that it is not loaded.
             if (newException != null)
             {
-                letters_response = String.Empty;
+                baseUri = String.Empty;
             }
 
-            return new Tuple<CookieCollection, QBORestClientHttpResponseMessage, string, string, Exception>(cookieCollection, respMessage, qboVersion, letters_response, newException);
+            return new Tuple<CookieCollection, QBORestClientHttpResponseMessage, string, string, Exception>(cookieCollection, respMessage, qboVersion, baseUri, newException);
 	}
 
         private static void AddDefaultHeaders(System.Net.Http.Headers.HttpRequestHeaders requestHeaders)
