@@ -14,8 +14,8 @@ namespace Intuit.FenriVex.QBOWinClient.Model
         /// </summary>
         public static void Initialize()
         {
-            string json = Path.Combine(UtilityMethods.GetQBWinClientExePath(), "DllReference.json");
-            ReferencesDictionary = JsonFileUtility.ReadStringResources(json);
+            string jsonFilePath = Path.Combine(UtilityMethods.GetQBWinClientExePath(), "DllReference.json");
+            ReferencesDictionary = JsonFileUtility.ReadStringResources(jsonFilePath);
         }
     }
 }
