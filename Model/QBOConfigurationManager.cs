@@ -384,9 +384,9 @@ namespace Intuit.FenriVex.QBOWinClient.Model
             defaultSection = new Dictionary<string, string>();
             // The "default" section is required. Each of its values must be an object whose
             // members become URLConfig entries.
-            JsonObject jsonData1 = new JsonObject
+            JsonObject defaultData = new JsonObject
               (jsonArray.Where((entry) => entry.Key == "default").First());
-            foreach (JsonValue configFile in jsonData1.Values)
+            foreach (JsonValue configFile in defaultData.Values)
             {
                 JsonObject configObj = new JsonObject(configFile);
                 foreach (var defaultConfigKey in configObj.Keys)
@@ -406,9 +406,9 @@ namespace Intuit.FenriVex.QBOWinClient.Model
         /// <param name="jsonArray">containg whole json doc</param>
         private static void ReadQBOWebViewControllerConfigData(JsonValue jsonArray)
         {
-            JsonObject jsonData1 = new JsonObject
+            JsonObject qboWebViewControllerData = new JsonObject
                                        (jsonArray.Where((entry) => entry.Key == "QBOWebViewController").First());
-            foreach (JsonValue configFile in jsonData1.Values)
+            foreach (JsonValue configFile in qboWebViewControllerData.Values)
             {
                 JsonObject configObj = new JsonObject(configFile);
                 // The company id key and both switch URLs are required in every object of this
@@ -432,9 +432,9 @@ namespace Intuit.FenriVex.QBOWinClient.Model
         /// <param name="jsonArray">containg whole json doc</param>
         private static void ReadQBOFTUWindowControllerConfigData(JsonValue jsonArray)
         {
-            JsonObject jsonData1 = new JsonObject
+            JsonObject qboFTUWindowControllerData = new JsonObject
                                        (jsonArray.Where((entry) => entry.Key == "QBOFTUWindowController").First());
-            foreach (JsonValue configFile in jsonData1.Values)
+            foreach (JsonValue configFile in qboFTUWindowControllerData.Values)
             {
                 JsonObject configObj = new JsonObject(configFile);
 
