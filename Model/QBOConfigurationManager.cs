@@ -386,9 +386,9 @@ namespace Intuit.FenriVex.QBOWinClient.Model
             // members become URLConfig entries.
             JsonObject defaultData = new JsonObject
               (jsonArray.Where((entry) => entry.Key == "default").First());
-            foreach (JsonValue configFile in defaultData.Values)
+            foreach (JsonValue configData in defaultData.Values)
             {
-                JsonObject configObj = new JsonObject(configFile);
+                JsonObject configObj = new JsonObject(configData);
                 foreach (var defaultConfigKey in configObj.Keys)
                 {
                     var value = configObj.Where((entry) => entry.Key == defaultConfigKey).First().Value.ToString().Trim('\"');
@@ -408,9 +408,9 @@ namespace Intuit.FenriVex.QBOWinClient.Model
         {
             JsonObject qboWebViewControllerData = new JsonObject
                                        (jsonArray.Where((entry) => entry.Key == "QBOWebViewController").First());
-            foreach (JsonValue configFile in qboWebViewControllerData.Values)
+            foreach (JsonValue configData in qboWebViewControllerData.Values)
             {
-                JsonObject configObj = new JsonObject(configFile);
+                JsonObject configObj = new JsonObject(configData);
                 // The company id key and both switch URLs are required in every object of this
                 // section. The last object read wins.
                 var contextCompanyIdKey = (configObj.Where((entry) => entry.Key == "QBA_SWITCH_CONTEXT_COMPANY_ID_KEY").First());
@@ -434,9 +434,9 @@ namespace Intuit.FenriVex.QBOWinClient.Model
         {
             JsonObject qboFTUWindowControllerData = new JsonObject
                                        (jsonArray.Where((entry) => entry.Key == "QBOFTUWindowController").First());
-            foreach (JsonValue configFile in qboFTUWindowControllerData.Values)
+            foreach (JsonValue configData in qboFTUWindowControllerData.Values)
             {
-                JsonObject configObj = new JsonObject(configFile);
+                JsonObject configObj = new JsonObject(configData);
 
                 var signupQaUrl = (configObj.Where((entry) => entry.Key == "QBO_SIGNUP_URL_QA").First());
                 // These signup values are stored as ToString returns them, with no trimming of
