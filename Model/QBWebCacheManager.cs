@@ -231,9 +231,7 @@ namespace Intuit.FenriVex.QBOWinClient.Model
         {
             if (Directory.Exists(cachePath))
             {
-                string[] userCaches = Directory.GetDirectories(cachePath);
-
-                return userCaches;
+                return Directory.GetDirectories(cachePath);
             }
             // Null, not an empty array, when the root folder is absent; callers must check for it.
             return null;
@@ -485,12 +483,10 @@ namespace Intuit.FenriVex.QBOWinClient.Model
         {
             // Path.Combine throws if AuthID or RealmID is null, so call this only after
             // SetAuthParams.
-            string userWebCachePath = System.IO.Path.Combine(
+            return System.IO.Path.Combine(
                 UtilityMethods.GetQBWinClientUserAppDataPath(),
                 AuthID,
                 RealmID);
-
-            return userWebCachePath;
         }
 
         /// <summary>
@@ -535,8 +531,7 @@ namespace Intuit.FenriVex.QBOWinClient.Model
             int count;
             for (count = 0; count < cacheConfig.Count; count++)
             {
-                var t = cacheConfig.ElementAt(count); 
-                var value = t.Value.ToString();
+                var value = cacheConfig.ElementAt(count).Value.ToString();
                 valDict.Add(cacheConfig.ElementAt(count).Key, value);
             }
             // For adding whole dictionary in Json format "value" is considered as second parameter
