@@ -223,8 +223,7 @@ namespace Intuit.FenriVex.QBOWinClient.Model
             // object.
             if (configDictionary.Keys.Contains(className))
             {
-                var Config = configDictionary.Where((entry) => entry.Key == className).First();
-                return Config.Value as Dictionary<string, object>;
+                return configDictionary.Where((entry) => entry.Key == className).First().Value as Dictionary<string, object>;
             }
             return null;
         }
@@ -242,8 +241,7 @@ namespace Intuit.FenriVex.QBOWinClient.Model
                 // passed its checksum.
                 if (configDictionary.Keys.Contains(className))
                 {
-                    var Config = configDictionary.Where((entry) => entry.Key == className).First();
-                    outerDictionaryObject = Config.Value as Dictionary<string, object>;
+                    outerDictionaryObject = configDictionary.Where((entry) => entry.Key == className).First().Value as Dictionary<string, object>;
                     if (outerDictionaryObject.Keys.Contains(patternsDictNameForClass))
                     {
                         // The lookup is an exact, case-sensitive key match in the class's named
