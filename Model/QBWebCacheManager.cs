@@ -598,10 +598,10 @@ namespace Intuit.FenriVex.QBOWinClient.Model
         private static void SetDictionaryWithConfigFileData(JsonObject cacheConfigObj, string keyString, Dictionary<string, string> inputDictionary, QBOConfigurationManager configMgr)
         {
 
-            Dictionary<string, string> outputDictionary = configMgr.GetDictionary(keyString);
-            for (int count = 0; count < outputDictionary.Count; count++)
+            Dictionary<string, string> configPatterns = configMgr.GetDictionary(keyString);
+            for (int count = 0; count < configPatterns.Count; count++)
             {
-                inputDictionary.Add(outputDictionary.ElementAt(count).Key, outputDictionary.ElementAt(count).Value);
+                inputDictionary.Add(configPatterns.ElementAt(count).Key, configPatterns.ElementAt(count).Value);
             }
         }
 
