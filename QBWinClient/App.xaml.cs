@@ -474,12 +474,12 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
                 // is chosen or when an exception escapes the loop.
                 AsyncHelpers.RunSync(UpdateApp);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                UpdateHelper.Error(ex1.StackTrace);
-                if (ex1.InnerException != null)
+                UpdateHelper.Error(ex.StackTrace);
+                if (ex.InnerException != null)
                 {
-                    UpdateHelper.Error(ex1.InnerException.ToString());
+                    UpdateHelper.Error(ex.InnerException.ToString());
                 }
             }
         }
