@@ -72,8 +72,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
                 {
                     datafolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFilesX86);
                 }
-                string updateexepath = Path.Combine(datafolder, "Intuit\\QBWinClient", "QBWinClientUpdate.exe");
-                return updateexepath;
+                return Path.Combine(datafolder, "Intuit\\QBWinClient", "QBWinClientUpdate.exe");
             }
         }
 
@@ -323,8 +322,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
                         // set by RestartNowMessage) or restart later (index 1, set by
                         // RestartLaterMessage); with later, the method falls through and returns
                         // false.
-                        var val = WaitHandle.WaitAny(App.waitHandles);
-                        if (val == 0)
+                        if (WaitHandle.WaitAny(App.waitHandles) == 0)
                         {
                             UpdateHelper.Cleanup();
                             if (Current != null)
@@ -502,8 +500,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
                     {
                         downloadPeriod = Int32.Parse(pollPeriod);
                     }
-                    bool boolVal = await App.doUpdate(updatePath, packageId);
-                    if (boolVal)
+                    if (await App.doUpdate(updatePath, packageId))
                     {
                         return;
                     }
