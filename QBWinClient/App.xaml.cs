@@ -166,7 +166,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
         static void CleanPrevInstalledVersion()
         {
             UpdateHelper.Info("Cleaning prev installs...");
-            string localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).ToString();
+            string localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
             UpdateHelper.Info("AppData path: " + localAppDataPath);
 
@@ -239,7 +239,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
         {
             try
             {
-                var roamingAppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).ToString();
+                var roamingAppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 string pinnedPath = Path.Combine(roamingAppData, pinnedLocation);
                 if (Directory.Exists(pinnedPath))
                 {
