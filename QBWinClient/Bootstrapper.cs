@@ -179,8 +179,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
         private void OpenAnalyticsWebView()
         {
             string urlString = QBAnalyticsWebTracker.Instance.GetUrlString();
-            object urlObject = urlString;
-            this._messageProvider.Notify(new ShowWebAnalyticsMessage(urlObject));
+            this._messageProvider.Notify(new ShowWebAnalyticsMessage(urlString));
         }
 
 
