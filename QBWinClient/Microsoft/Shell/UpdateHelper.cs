@@ -108,9 +108,9 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
         private static int GetGlobalEntitiesVersion(Dictionary<string, object> globalEntitiesDict)
         {
             string version = GetInfoForCategory<string>(globalEntitiesDict, "version");
-            int localAppDataVersion = 0;
-            Int32.TryParse(version, out localAppDataVersion);
-            return localAppDataVersion;
+            int globalEntitiesVersion = 0;
+            Int32.TryParse(version, out globalEntitiesVersion);
+            return globalEntitiesVersion;
         }
 
         //Downloading all files related to GlobalEntities Json
@@ -406,8 +406,6 @@ namespace Intuit.FenriVex.QBOWinClient.QBWinClient
                     if (isChecksumOk)
                     {
                         Version lastVersion = new Version(updateInfo.Version);
-
-                        int? pollFreq = updateInfo.PollIntervalInMinutes;
 
                         bUpdateRequired = IsUpdateRequired(lastVersion, null);
                     }
