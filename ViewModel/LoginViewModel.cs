@@ -447,10 +447,10 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                     value = entity.Value;
                 }
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
                 this.logService.Debug("LoginViewModel::GetInitialValueFromDB(), DB Read operation failed for UserName:" + username + ", for name:" + name); ;
-                ExceptionHandlerViewModel.HandleViewModelException(exception1, "LoginViewModel");
+                ExceptionHandlerViewModel.HandleViewModelException(exception, "LoginViewModel");
             }
 
             return value;
