@@ -359,7 +359,6 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                 {
                     return;
                 }
-                List<MenuItem> menuList = _menuItemList;
                 switch (((DynamicMenuMessage)inputMsg).type)
                 {
                     case DynamicMenuMessage.Type.FAVORITESLIST:
@@ -495,7 +494,6 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                     // Company entries are only appended. The entry whose realm matches the current
                     // realm id starts out checked.
                     MenuItem newMenuItem = new MenuItem();
-                    string menuName = realmDetail.CompanyNameWithStatus;
                     newMenuItem.Uid = "RealmID:" + realmDetail.realm;
                     newMenuItem.Header = realmDetail.CompanyNameWithStatus.Replace("_", "__");
                     newMenuItem.Command = DynamicMenuItemCommand;
@@ -689,7 +687,6 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
         {
             bool success = true;
             MenuItem updateMenuEntry = null;
-            List<MenuItem> menuList = _menuItemList;
 
             // Only entries created through the dynamic dictionary can be renamed. For any other
             // key, false is returned and an error is logged.
@@ -806,7 +803,6 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
                     else // (j+1 != subMenuItems.Length)
 					{
                         menuList.Clear();
-                        var temp = subMenuItemExist.Items.Count;
 
                         // Get the next level menu items
                         for (int k = 0; k < subMenuItemExist.Items.Count; k++)
@@ -885,7 +881,6 @@ namespace Intuit.FenriVex.QBOWinClient.ViewModel
         {
             if ((parentMenu.Items != null) && (parentMenu.Items.Count > 0))
             {
-                var temp = parentMenu.Items.Count;
                 for (int subItemIndex = 0; subItemIndex < parentMenu.Items.Count; subItemIndex++)
                 {
                     if (parentMenu.Items[subItemIndex] != null && parentMenu.Items[subItemIndex].GetType().Name.Equals("MenuItem"))
