@@ -231,15 +231,15 @@ namespace Intuit.FenriVex.QBOWinClient.Features.Analytics
             return false;
         }
 
-        private static void AddOrUpdateDictKeyValue(Dictionary<string, object> dictUser, string name, object value)
+        private static void AddOrUpdateDictKeyValue(Dictionary<string, object> dict, string name, object value)
         {
-            if (dictUser.ContainsKey(name))
+            if (dict.ContainsKey(name))
             {
-                dictUser[name] = value;
+                dict[name] = value;
             }
             else
             {
-                dictUser.Add(name, value);
+                dict.Add(name, value);
             }
         }
 
