@@ -260,8 +260,7 @@ namespace Intuit.FenriVex.QBOWinClient.Features.Analytics
             else
             {
                 // send track event msgs to Webview to track with mixpanel
-                string name = "sc_call";
-                CefProcessMessage message = CefProcessMessage.Create(name);
+                CefProcessMessage message = CefProcessMessage.Create("sc_call");
 
                 CefListValue args = message.Arguments;
                 int i = -1;
@@ -388,14 +387,10 @@ namespace Intuit.FenriVex.QBOWinClient.Features.Analytics
         /// <returns> parameter json string of all the parameters to be executed over the JS clien tside</returns>
         private string BuildJavaScriptCall(QBAnalyticsEvent theEvent)
         {
-            string strJsCall = string.Empty;
-
             string jsonObject = new JavaScriptSerializer().Serialize(theEvent.GetDictionary());
 
             // Wrapped in an array because the page function takes a list of events.
-            strJsCall = String.Format(@"INTUIT.trackEvents([{0}])", jsonObject);
-
-            return strJsCall;
+            return String.Format(@"INTUIT.trackEvents([{0}])", jsonObject);
         }
 
         /// <summary>
@@ -421,8 +416,7 @@ namespace Intuit.FenriVex.QBOWinClient.Features.Analytics
         private Dictionary<string, object> AddCommonProperties(Dictionary<string, object> dictSegment)
         {
             Dictionary<string, object> dictSystemInfo = QBAnalyticsCommonProperties.GetDictionary();
-            dictSegment = ConcatDictionaries(dictSegment, dictSystemInfo);
-            return dictSegment;
+            return ConcatDictionaries(dictSegment, dictSystemInfo);
         }
 
         /// <summary>
@@ -432,8 +426,7 @@ namespace Intuit.FenriVex.QBOWinClient.Features.Analytics
         private Dictionary<string, object> AddUserProperties(Dictionary<string, object> dictSegment)
         {
             Dictionary<string, object> dictUserInfo = QBAnalyticsUser.Instance.GetDictionary();
-            dictSegment = ConcatDictionaries(dictSegment, dictUserInfo);
-            return dictSegment;
+            return ConcatDictionaries(dictSegment, dictUserInfo);
         }
 
         /// <summary>
@@ -447,10 +440,8 @@ namespace Intuit.FenriVex.QBOWinClient.Features.Analytics
             // task#1 to remove properties from dict2 that is already present in dict1
             // task#2 to concat both the diff dicts
 
-            dict1 = dict1.Concat(dict2.Where(q => !dict1.ContainsKey(q.Key)))
-                         .ToDictionary(x => x.Key, x => x.Value);
-
-            return dict1;
+            return dict1.Concat(dict2.Where(q => !dict1.ContainsKey(q.Key)))
+                        .ToDictionary(x => x.Key, x => x.Value);
         }
         #endregion
         #endregion
