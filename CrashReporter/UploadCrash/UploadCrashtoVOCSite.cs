@@ -108,34 +108,34 @@ namespace Intuit.FenriVex.CrashReporter.UploadCrash
                 // Uploading the Crash Dump
                 FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
                 // The whole zip is read into memory, so its size must fit in an int-length array.
-                byte[] headerByte = new Byte[fs.Length];
+                byte[] zipBytes = new Byte[fs.Length];
                
      
                 // Assumes a single Read fills the buffer; the return count is not checked.
-                fs.Read(headerByte, 0, (int)fs.Length); //zip input ;                  
+                fs.Read(zipBytes, 0, (int)fs.Length); //zip input ;                  
                 fs.Close(); 
                 
 
                 // Prepare to connect to vizer                 
-                Uri headerUrii = new Uri(CrashSiteUrl + "?reportid=" + sbnErrorId);
+                Uri dumpUri = new Uri(CrashSiteUrl + "?reportid=" + sbnErrorId);
                 // The dump goes to the same endpoint, tied to the first request by the reportid
                 // query value.
-                HttpWebRequest requestHeaderr = (HttpWebRequest)WebRequest.Create(headerUrii.ToString());
+                HttpWebRequest dumpRequest = (HttpWebRequest)WebRequest.Create(dumpUri.ToString());
                 
 				//  Some more values
-               requestHeaderr.ContentType = "application/x-intuit-error-report";
-               requestHeaderr.ContentLength = headerByte.Length;
-               requestHeaderr.Method = "POST";
+               dumpRequest.ContentType = "application/x-intuit-error-report";
+               dumpRequest.ContentLength = zipBytes.Length;
+               dumpRequest.Method = "POST";
                // 45000 ms, or 45 seconds, applies to the dump POST only; the first request keeps
                // the default timeout.
-               requestHeaderr.Timeout = 45000;
+               dumpRequest.Timeout = 45000;
 
-                Stream strmings = requestHeaderr.GetRequestStream();
-                strmings.Write(headerByte, 0, headerByte.Length);
-                strmings.Close();
+                Stream dumpStream = dumpRequest.GetRequestStream();
+                dumpStream.Write(zipBytes, 0, zipBytes.Length);
+                dumpStream.Close();
 
                 // SBN Request to update the crashdump               
-                using (HttpWebResponse response = (HttpWebResponse)requestHeaderr.GetResponse())
+                using (HttpWebResponse response = (HttpWebResponse)dumpRequest.GetResponse())
                 {
                     // A non-OK status here returns an empty string, which the caller reads as a
                     // failed upload and keeps the zip.
