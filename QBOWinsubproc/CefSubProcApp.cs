@@ -11,8 +11,7 @@ namespace QBOWinsubproc
     {
         public int Run(string[] args)
         {
-            string[] argx = args;
-            CefMainArgs mainArgs = new CefMainArgs(argx);
+            CefMainArgs mainArgs = new CefMainArgs(args);
             QBCefApp app = new QBCefApp();
             // Returns the sub-process exit code, or a negative value when this process is the
             // browser process itself.

@@ -14,8 +14,7 @@ namespace QBOWinsubproc
             {
                 // do not put any code/message-box here, this is a child process!                
                 // this will start the whole application
-                var exitCode = subproc.Run(args);
-                return exitCode;
+                return subproc.Run(args);
             }   
         }  
     }

@@ -669,14 +669,12 @@ namespace QBOWinsubproc
         {
             CefV8Exception exx;
             CefV8Value returninformation = CefV8Value.CreateString("");
-            bool success = browser.GetMainFrame().V8Context.TryEval(javascript, out returninformation, out exx);
-            return success;
+            return browser.GetMainFrame().V8Context.TryEval(javascript, out returninformation, out exx);
         }
 
         bool ExecuteJavaScript(CefBrowser browser, String javascript, out CefV8Value returninformation, out CefV8Exception exx)
         {
-            bool success = browser.GetMainFrame().V8Context.TryEval(javascript, out returninformation, out exx);
-            return success;
+            return browser.GetMainFrame().V8Context.TryEval(javascript, out returninformation, out exx);
         }
         /// <summary>
         /// Runs for each new script context, so QBOMacApp and a fresh handler are rebuilt on every
