@@ -61,11 +61,11 @@ namespace QBOWinsubproc
                     browser.SendProcessMessage(CefProcessId.Browser, message);
                     string successMessage = "QBO_EMBEDDED_CALLBACKS['" + callbackName + "'].success(\"success\");";
                     logService.Debug("QBCefRenderProcessHandler::OnBeforeNavigation(), The JS sucess message sent is" + successMessage);
-                    bool retBool1 = browser.GetMainFrame().V8Context.TryEval(successMessage, out returninformation, out exx);
-                    string retString1 = retBool1 ? returninformation.GetStringValue() : null;
-                    if ((retBool1 && retString1 != null))
+                    bool successEvaluated = browser.GetMainFrame().V8Context.TryEval(successMessage, out returninformation, out exx);
+                    string successResponse = successEvaluated ? returninformation.GetStringValue() : null;
+                    if ((successEvaluated && successResponse != null))
                     {
-                        logService.Debug("QBCefRenderProcessHandler::OnBeforeNavigation(), The success reponse is" + retString1);
+                        logService.Debug("QBCefRenderProcessHandler::OnBeforeNavigation(), The success reponse is" + successResponse);
                     }
                     // Returning true cancels the navigation; if evaluation fails, control falls
                     // through to the base handler instead.
@@ -552,16 +552,16 @@ namespace QBOWinsubproc
                         // Results go back as booleans in this same order, index i matching
                         // actions[i].
                         string[] actions = { "trowserPrint:", "trowserSaveClose:", "trowserSaveNew:", "trowserSaveSend:" };
-                        CefProcessMessage message1 = CefProcessMessage.Create("canHandleAction");
+                        CefProcessMessage canHandleActionMessage = CefProcessMessage.Create("canHandleAction");
                         bool result = false;
                         for (int i = 0; i < actions.Length; i++)
                         {
                             string javaScript = "qbo.embeddedController.canHandleAction('" + actions[i] + "')";
                             ExecuteJavaScript(browser, javaScript, out  returninformation, out  exx);
                             result = returninformation != null && returninformation.GetBoolValue();
-                            message1.Arguments.SetBool(i, result);
+                            canHandleActionMessage.Arguments.SetBool(i, result);
                         }
-                        browser.SendProcessMessage(CefProcessId.Browser, message1);
+                        browser.SendProcessMessage(CefProcessId.Browser, canHandleActionMessage);
                         break;
                     }
                 default:
