@@ -32,7 +32,7 @@ namespace QBOWinsubproc
         string openCompanyURL;
         string iamApplySwitchURL;
         string logoutURL;
-        string companyId;
+        string companyIdKey;
 
         protected override bool OnBeforeNavigation(CefBrowser browser, CefFrame frame, CefRequest request, CefNavigationType navigation_type, bool isRedirect)
         {
@@ -142,10 +142,10 @@ namespace QBOWinsubproc
             }
             // Query keys are lowercased before comparison, so this value only matches if it is
             // itself lowercase.
-            companyId = URLConfig.GetUrl("QBA_COMPANY_ID_KEY");
-            if(String.IsNullOrEmpty(companyId))
+            companyIdKey = URLConfig.GetUrl("QBA_COMPANY_ID_KEY");
+            if(String.IsNullOrEmpty(companyIdKey))
             {
-                companyId = "companyid";
+                companyIdKey = "companyid";
             }
         }
 
@@ -179,7 +179,7 @@ namespace QBOWinsubproc
                 String[] breakapart = param.Split(new char[] {'='});
                 if (breakapart != null && breakapart.Length > 1)
                 {
-                    if (breakapart[0].ToLower().Equals(companyId) && (breakapart[1].Length > 0))
+                    if (breakapart[0].ToLower().Equals(companyIdKey) && (breakapart[1].Length > 0))
                     {
                         ret = breakapart[1];
                     }
