@@ -61,7 +61,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                 keyEvent.WindowsKeyCode == 116 || //F5
                 keyEvent.WindowsKeyCode == 122) //F11
             {
-                PostMessage(_core.MainWindowHandle, (uint)WM_KEYDOWN, keyEvent.WindowsKeyCode, ((IntPtr)_core.MainWindowHandle).ToInt32());
+                PostMessage(_core.MainWindowHandle, (uint)WM_KEYDOWN, keyEvent.WindowsKeyCode, _core.MainWindowHandle.ToInt32());
                 return true;
             }
             // Modifier combos go to the main window, except Alt by itself and the Ctrl editing
@@ -81,7 +81,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                         (keyEvent.WindowsKeyCode != 89)&&  //Prevent Ctrl + Y
                         (keyEvent.WindowsKeyCode != 90)))  //Prevent Ctrl + Z
             {
-                    PostMessage(_core.MainWindowHandle, (uint)WM_KEYDOWN, keyEvent.WindowsKeyCode, ((IntPtr)_core.MainWindowHandle).ToInt32());
+                    PostMessage(_core.MainWindowHandle, (uint)WM_KEYDOWN, keyEvent.WindowsKeyCode, _core.MainWindowHandle.ToInt32());
                     return true;
                 }
             }
@@ -91,7 +91,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                 !_core.IsTrowserPresent)
             {
                 //If no trowser  is present then esc should close the current window
-                PostMessage(_core.MainWindowHandle, (uint)WM_KEYDOWN, keyEvent.WindowsKeyCode, ((IntPtr)_core.MainWindowHandle).ToInt32());
+                PostMessage(_core.MainWindowHandle, (uint)WM_KEYDOWN, keyEvent.WindowsKeyCode, _core.MainWindowHandle.ToInt32());
                 return true;
             }
             return false;
