@@ -115,14 +115,14 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                         QBWebCacheManager.ClearCacheRequest(QBWebCacheManager.ClearCacheOptions.CURRENTREALMDATACACHEONLY);
                     }
 
-                    var cookieStr = resHandler.url;
+                    var keyUrl = resHandler.url;
                     var headers = response.GetHeaderMap();
 
                     if (resHandler != null && !string.IsNullOrEmpty(resHandler.xRange))
                     {
-                        cookieStr += resHandler.xRange;
+                        keyUrl += resHandler.xRange;
                     }
-                    var cached = QBWebCacheManager.GetCachedFileFullName(cookieStr) + "N06MA1";
+                    var cached = QBWebCacheManager.GetCachedFileFullName(keyUrl) + "N06MA1";
                     try
                     {
                         if (File.Exists(cached))
