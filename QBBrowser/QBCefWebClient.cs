@@ -168,20 +168,20 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
 
         /// <summary>
         /// Reads one string from a top-level entry. If that entry holds a "properties" object, it
-        /// returns the member named by value, or empty when no properties object has it. Otherwise
+        /// returns the member named by memberName, or empty when no properties object has it. Otherwise
         /// it returns the entry's own value. The cast throws when the value is not a string.
         /// </summary>
-        private string ParseJson(JsonValue jsonArray, string keyobject, string value)
+        private string ParseJson(JsonValue json, string keyobject, string memberName)
         {
             string retvalue = string.Empty;
-            var jValue = new JsonObject(jsonArray.Where(entry => entry.Key == keyobject));
+            var jValue = new JsonObject(json.Where(entry => entry.Key == keyobject));
             if(jValue.ContainsKey(_properties))
             {
-                var jsObj = jValue.Values.Where(entry => entry.ContainsKey(value)).FirstOrDefault();
+                var jsObj = jValue.Values.Where(entry => entry.ContainsKey(memberName)).FirstOrDefault();
                 if (jsObj != null)
                 {
-                    var jValue2 = jsObj.Where(entry => entry.Key == value).First();
-                    retvalue = (string)jValue2.Value;
+                    var member = jsObj.Where(entry => entry.Key == memberName).First();
+                    retvalue = (string)member.Value;
                 }
             }
             else
@@ -329,16 +329,16 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
 
             // A JSON name with a "message" key goes to the renderer handler. One with a "path" key
             // opens a child window. Anything else is only passed to the base class.
-            var jsonArray = JsonValue.Parse(response.Name);
+            var json = JsonValue.Parse(response.Name);
 
-            if (jsonArray.ContainsKey(_message))
+            if (json.ContainsKey(_message))
             {
-                HandleRenderProcessMessage(browser, jsonArray);
+                HandleRenderProcessMessage(browser, json);
             }
-            else if (jsonArray.ContainsKey(_path))
+            else if (json.ContainsKey(_path))
             {
-                var href = ParseJson(jsonArray, _path, _title);
-                var windowTitle = ParseJson(jsonArray, _type, _title);
+                var href = ParseJson(json, _path, _title);
+                var windowTitle = ParseJson(json, _type, _title);
                 // The type title must be non-empty, since indexing [0] throws on an empty string.
                 // Only the first letter is capitalised, e.g. "invoice" becomes "Invoice".
                 windowTitle = char.ToUpper(windowTitle[0]) + windowTitle.Substring(1);
@@ -356,9 +356,9 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                     }
                     if (href.Contains(childSearchKey))
                     {
-                        var newWindowSearchKey = href.IndexOf("?");
-                        if (newWindowSearchKey >= 0)
-                            href = href.Substring(0, newWindowSearchKey);
+                        var queryStart = href.IndexOf("?");
+                        if (queryStart >= 0)
+                            href = href.Substring(0, queryStart);
                     }
                 }
                 else
@@ -379,9 +379,9 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
         /// Dispatches on message.title. Titles not listed here are dropped without any
         /// notification.
         /// </summary>
-        private void HandleRenderProcessMessage(CefBrowser browser, JsonValue jsonArray)
+        private void HandleRenderProcessMessage(CefBrowser browser, JsonValue json)
         {
-            var messageValue = ParseJson(jsonArray, _message, _title);
+            var messageValue = ParseJson(json, _message, _title);
 
             logService.Debug("QBCefWebClient::OnProcessMessageReceived(), Parsing response, QBO message received is " + messageValue);
             switch (messageValue)
@@ -407,7 +407,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                 case QBO_Page_Ready:
                     {
                         var isNewRequested = false;
-                        var windowTitle = ParseJson(jsonArray, _properties, _title);
+                        var windowTitle = ParseJson(json, _properties, _title);
                         var employeesUrlPatern = URLConfig.GetUrl("employeesUrlPattern");
                         if (browser != null)
                         {
@@ -418,7 +418,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                                 windowTitle = string.IsNullOrEmpty(URLConfig.GetUrl("employeesTitle")) ? "Employees" : URLConfig.GetUrl("employeesTitle");
                             }
                         }
-                        var isnewKeyValue = ParseJson(jsonArray, _properties, "isNew");
+                        var isnewKeyValue = ParseJson(json, _properties, "isNew");
                         // Any non-empty isNew value other than the exact string "false" counts as
                         // a new page, so "False" counts too.
                         if (!string.IsNullOrEmpty(isnewKeyValue) && !isnewKeyValue.Equals("false"))
@@ -436,7 +436,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
 
                 case QBO_Show_Pdf_Dialog:
                     {
-                        var url = ParseJson(jsonArray, _properties, "url");
+                        var url = ParseJson(json, _properties, "url");
 
                         var request = new BrowserProcessMessage(_core);
                         request.MessageName = messageValue;
@@ -446,7 +446,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                     }
                 case QBO_Mac_Route:
                     {
-                        var appWindow = ParseJson(jsonArray, _properties, "appWindow");
+                        var appWindow = ParseJson(json, _properties, "appWindow");
 
                         var request = new BrowserProcessMessage(_core);
                         request.MessageName = messageValue;
