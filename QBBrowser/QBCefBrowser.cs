@@ -277,8 +277,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                 ExtendedTaskSetCookie task = new ExtendedTaskSetCookie(uri, cookie);
                 // A post can fail, for example when the CEF runtime is not running; the cookie is
                 // then only logged and skipped.
-                bool post = CefRuntime.PostTask(CefThreadId.IO, task);
-                if (!post)
+                if (!CefRuntime.PostTask(CefThreadId.IO, task))
                 {
                     logService.Error("InjectCookies() :: Error injecting cookie :: " + cookie.Name + " : " + cookie.Value);
                 }

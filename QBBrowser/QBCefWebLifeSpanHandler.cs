@@ -64,8 +64,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                 bool directOAuthUrl = false;
                 bool processRequestUrl = false;
 
-                bool handle =  QBOFTUWindowController.HandleUrlRequest(targetUrl, out directOAuthUrl, out processRequestUrl);
-                if (handle)
+                if (QBOFTUWindowController.HandleUrlRequest(targetUrl, out directOAuthUrl, out processRequestUrl))
                 {
                     return true;
                 }

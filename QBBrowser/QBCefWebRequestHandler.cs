@@ -146,8 +146,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBBrowser.CefGlue
                 bool directOAuthUrl = false;
                 bool processRequestUrl = false;
 
-                bool handle = QBOFTUWindowController.HandleUrlRequest(request.Url, out directOAuthUrl, out processRequestUrl);
-                if (handle)
+                if (QBOFTUWindowController.HandleUrlRequest(request.Url, out directOAuthUrl, out processRequestUrl))
                 {
                     return true;
                 }
