@@ -264,7 +264,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
             // embedded-controller or page-ready handlers show them with SW_SHOW.
             if (QBOFTUWindowController.CanExpectPageReady(winBrowser.StartUrl))
             {
-                NativeMethods.ShowWindow(handle, (int)SW_HIDE);
+                NativeMethods.ShowWindow(handle, SW_HIDE);
             }
             if (_isDetachedReportWindow)
             {
@@ -309,7 +309,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
             IntPtr handle = winBrowser.CefBrowser.GetHost().GetWindowHandle();
             if (QBOFTUWindowController.CanExpectPageReady(winBrowser.StartUrl))
             {
-                NativeMethods.ShowWindow(handle, (int)SW_HIDE);
+                NativeMethods.ShowWindow(handle, SW_HIDE);
             }
         }
 
@@ -546,7 +546,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                 // new company's cookies.
                 IntPtr handle = _shellbrowser.CefBrowser.GetHost().GetWindowHandle();
                 //to hide the old window
-                NativeMethods.ShowWindow(handle, (int)SW_HIDE);
+                NativeMethods.ShowWindow(handle, SW_HIDE);
 
                 //Current base URL as we would need it after hydration is done
                 var currentBaseUrlWithOutClusterInfo = UserInfo.GetBaseUriWithoutClusterInfo();
@@ -670,7 +670,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                 if (cefBrowser != null)
                 {
                     IntPtr hWndBrowser = cefBrowser.CefBrowser.GetHost().GetWindowHandle();
-                    NativeMethods.ShowWindow(hWndBrowser, (int)SW_HIDE);
+                    NativeMethods.ShowWindow(hWndBrowser, SW_HIDE);
                     CefProcessMessage routeToPageMsg = CefProcessMessage.Create("route");
                     string url = theUrl.Substring(theUrl.LastIndexOf("/") + 1);
                     routeToPageMsg.Arguments.SetString(0, url);
@@ -1183,7 +1183,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                                 // The login page is zoomed to match the system DPI before it is
                                 // shown. At 100% and unknown DPI values the zoom is left alone.
                                 SetZoomLevelForLoginWindow_DPI();
-                                NativeMethods.ShowWindow(handle, (int)SW_SHOW);
+                                NativeMethods.ShowWindow(handle, SW_SHOW);
                             }
                         }
                         break;
@@ -1407,7 +1407,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
 
                                 IntPtr hwnd = hiddenBrowser.CefBrowser.GetHost().GetWindowHandle();
                                 //to hide the old hidden browser window
-                                NativeMethods.ShowWindow(hwnd, (int)SW_HIDE);
+                                NativeMethods.ShowWindow(hwnd, SW_HIDE);
 
                                 //Disable Toolbar
                                 ToolbarMessage toolbarMsg = new ToolbarMessage("disable_toolbar");
@@ -1479,7 +1479,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
 
                     case "canHandleAction":
                         {
-                            SendTrowserActionMessageForMenuStateChange((object)msg.Message);
+                            SendTrowserActionMessageForMenuStateChange(msg.Message);
                         }
                         break;
                     default:
@@ -1575,7 +1575,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                 Window window = null;
                 if (_dictBrowserChildWindow.Count > 0 && _dictBrowserChildWindow.ContainsKey(browser))
                 {
-                    window = (Window)(IWindow)_dictBrowserChildWindow[browser];
+                    window = (Window)_dictBrowserChildWindow[browser];
                 }
                 switch (msg.MessageName)
                 {
@@ -1746,7 +1746,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                             }
 
                             IntPtr handle = browser.CefBrowser.GetHost().GetWindowHandle();
-                            NativeMethods.ShowWindow(handle, (int)SW_SHOW);
+                            NativeMethods.ShowWindow(handle, SW_SHOW);
                         }
                         break;
                     case "show-pdf-dialog":
@@ -1935,7 +1935,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                 if (browser != null && browser.CefBrowser != null && browser.CefBrowser.GetHost() != null)
                 {
                     IntPtr handle = browser.CefBrowser.GetHost().GetWindowHandle();
-                    NativeMethods.ShowWindow(handle, (int)SW_SHOW);
+                    NativeMethods.ShowWindow(handle, SW_SHOW);
                 }
 
             }
@@ -2326,7 +2326,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
             {
                 _messageProvider.Notify(new ToolbarMessage("disable_toolbar"));
                 IntPtr handle = _shellbrowser.CefBrowser.GetHost().GetWindowHandle();
-                NativeMethods.ShowWindow(handle, (int)SW_HIDE);
+                NativeMethods.ShowWindow(handle, SW_HIDE);
             }
         }
 
