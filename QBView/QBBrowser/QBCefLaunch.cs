@@ -28,12 +28,12 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
     {
         #region Private Data Members
 
-        private const int _fraction1 = 10;
-        private const int _fraction2 = 35;
-        private const int _fraction3 = 110;
+        private const int _margin = 10;
+        private const int _heightTrim = 35;
+        private const int _shellHeightTrim = 110;
         private const int maxZoomValue = 4;
         private const int minZoomValue = -4;
-        private const int _num = -5;   // For offset of right position
+        private const int _xOffset = -5;   // For offset of right position
         private const int SW_SHOW = 5;
         private const int SW_HIDE = 0;
 
@@ -750,14 +750,14 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
             // window at the stored _X/_Y with the full width and height.
             if (!flagWPFWindowHandle)
             {
-                x = _num;
-                window_width = width - _fraction1;
-                window_height = height - _fraction2;
+                x = _xOffset;
+                window_width = width - _margin;
+                window_height = height - _heightTrim;
                 // Modifying width & heigth of only this window so that it does not show extra white part
                 if (handle.Equals(parentWindowHandle))
                 {
                     y = _yCordinate;
-                    window_height = height - _fraction3;
+                    window_height = height - _shellHeightTrim;
                 }
             }
             else
@@ -977,16 +977,16 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
             Y = 0;
             int window_width = width;
             int window_height = height;
-            // X is shifted left by 5 (_num), the width shrinks by 10 and the height by 35. For
+            // X is shifted left by 5 (_xOffset), the width shrinks by 10 and the height by 35. For
             // example, 1200x800 becomes 1190x765 at X -5.
-            X = _num;
-            window_width = width - _fraction1;
-            window_height = height - _fraction2;
+            X = _xOffset;
+            window_width = width - _margin;
+            window_height = height - _heightTrim;
             // Modifying width & heigth of only this window so that it does not show extra white part
             if (handle.Equals(parentWindowHandle))
             {
                 Y = _yCordinate;
-                window_height = height - _fraction3;
+                window_height = height - _shellHeightTrim;
             }
             width = window_width;
             height = window_height;
@@ -1003,9 +1003,9 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
             X = X + rightLeftMargin;
             width = width - (rightLeftMargin + 5);
             Y = Y + nativeHeaderHeight;
-            // The height loses the header (which moves the top edge down) plus _fraction1 (10) at
+            // The height loses the header (which moves the top edge down) plus _margin (10) at
             // the bottom. For example, 800 px with a 60 px header gives 730 px.
-            height = height - (nativeHeaderHeight + _fraction1);
+            height = height - (nativeHeaderHeight + _margin);
 
         }
 
