@@ -1001,7 +1001,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
             // The 5 px margin sits on the left and the same 5 px again on the right, so the width
             // shrinks by 10 in total.
             X = X + rightLeftMargin;
-            width = width - (rightLeftMargin + 5);
+            width = width - (rightLeftMargin + rightLeftMargin);
             Y = Y + nativeHeaderHeight;
             // The height loses the header (which moves the top edge down) plus _margin (10) at
             // the bottom. For example, 800 px with a 60 px header gives 730 px.
