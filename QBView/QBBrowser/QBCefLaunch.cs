@@ -1236,14 +1236,14 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                                 }
                                 else
                                 {
-                                    string strSubscriptionImages = URLConfig.GetUrl("SUBSCRIPTION_URL");
+                                    string strSubscriptionUrl = URLConfig.GetUrl("SUBSCRIPTION_URL");
                                     // This default route is used when no subscription URL is
                                     // configured.
-                                    if (strSubscriptionImages == null)
+                                    if (strSubscriptionUrl == null)
                                     {
-                                        strSubscriptionImages = "/app/subscribe";
+                                        strSubscriptionUrl = "/app/subscribe";
                                     }
-                                    msgToMainBrowser.Arguments.SetString(0, strSubscriptionImages);
+                                    msgToMainBrowser.Arguments.SetString(0, strSubscriptionUrl);
                                 }
                                 _shellbrowser.CefBrowser.SendProcessMessage(CefProcessId.Renderer, msgToMainBrowser);
                                 QBCefBrowser browser = (QBCefBrowser)msg.Message;
