@@ -57,7 +57,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
         private ObservableCollection<CefCookie> _cefCookieColl;
 
         private static bool toggleFullScreen = false;
-        private static bool windowState = false;
+        private static bool wasMaximized = false;
         private string currentWindowTitle = string.Empty;
         private string currentURL = string.Empty;
         private IntPtr parentWindowHandle;
@@ -1324,7 +1324,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                                 {
                                     toggleFullScreen = false;
                                     _mainShellWindow.WindowStyle = WindowStyle.SingleBorderWindow;
-                                    if (windowState == true)
+                                    if (wasMaximized == true)
                                     {
                                         _mainShellWindow.WindowState = WindowState.Maximized;
                                     }
@@ -1336,16 +1336,16 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
                                 else
                                 {
                                     // Entering full screen. Whether the window was maximized is
-                                    // remembered in windowState so that leaving full screen can
+                                    // remembered in wasMaximized so that leaving full screen can
                                     // restore that exact state.
                                     toggleFullScreen = true;
                                     if (_mainShellWindow.WindowState == WindowState.Maximized)
                                     {
-                                        windowState = true;
+                                        wasMaximized = true;
                                     }
                                     else
                                     {
-                                        windowState = false;
+                                        wasMaximized = false;
                                     }
                                     _mainShellWindow.WindowStyle = WindowStyle.None;
                                     _mainShellWindow.WindowState = WindowState.Normal;
