@@ -1119,16 +1119,12 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
         {
             // Zoom steps are 0.5. The callers accept a new level only while it stays strictly
             // between -4 and 4, so the reachable range is -3.5 to 3.5.
-            double zoomleveltoset = 0;
-            zoomleveltoset = zoomlevel - 0.5;
-            return zoomleveltoset;
+            return zoomlevel - 0.5;
         }
 
         private static double SetZoomInLevel()
         {
-            double zoomleveltoset = 0;
-            zoomleveltoset = zoomlevel + 0.5;
-            return zoomleveltoset;
+            return zoomlevel + 0.5;
         }
 
 
@@ -2474,9 +2470,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBView.QBBrowser
 
         public void HandleHydrationException(Exception ex)
         {
-            string that = "QBCefLaunch";
             ExceptionDataConstants.ExceptionDetails exceptionType = default(ExceptionDataConstants.ExceptionDetails);
-            ExceptionHandlerBase.HandleException(ex, that, ExceptionDataConstants.ExceptionReportingModule.HydrationWindow, out exceptionType);
+            ExceptionHandlerBase.HandleException(ex, "QBCefLaunch", ExceptionDataConstants.ExceptionReportingModule.HydrationWindow, out exceptionType);
             // Only connectivity and unknown errors hide the shell and show a message. Other
             // actions are left to the base handler.
             switch (exceptionType.action)
