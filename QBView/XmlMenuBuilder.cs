@@ -70,9 +70,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                     return null;
                 }
             }
-            var decryptedFileToOpen = new FileStream(decryptedMenuConfigFile, FileMode.Open, FileAccess.Read);
-
-            return decryptedFileToOpen;
+            return new FileStream(decryptedMenuConfigFile, FileMode.Open, FileAccess.Read);
         }
 
         /// <summary>
@@ -186,8 +184,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
             {
                 currentCompanyLocale = "en-us";
             }
-            string currentLocale = currentCompanyLocale.ToLower();
-            return currentLocale;
+            return currentCompanyLocale.ToLower();
         }
 
         private bool IsNonEnUsCompanyFile(string locale)
@@ -367,7 +364,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
 
         private MenuItem GetMenuItemAndAttributes(XmlNode node)
         {
-            MenuItem menuItem = new MenuItem
+            return new MenuItem
             {
                 Header = GetNodeAttributeValue(node, XmlMenuItemText),
                 Name = GetNodeAttributeValue(node, XmlMenuItemName),
@@ -378,22 +375,19 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                 IsCheckable = GetIsCheckableValue(node),
                 IsChecked = GetIsCheckedValue(node)
             };
-            return menuItem;
         }
 
         private static bool GetIsCheckableValue(XmlNode node)
         {
             var isCheckableValue = GetChildNodeValue(node, "IsCheckable");
             // Only the text "1" enables checking; missing or any other value means false.
-            var IsCheckbox = isCheckableValue == "1" ? true : false;
-            return IsCheckbox;
+            return isCheckableValue == "1" ? true : false;
         }
 
         private static bool GetIsCheckedValue(XmlNode node)
         {
             var isCheckedValue = GetChildNodeValue(node, "IsChecked");
-            var isCheckedBool = isCheckedValue == "1" ? true : false;
-            return isCheckedBool;
+            return isCheckedValue == "1" ? true : false;
         }
 
         private static string GetCommandParameter(XmlNode node)
@@ -539,8 +533,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                 return key;
             }
 
-            string combinedModifierKey = string.Format(CultureInfo.CurrentCulture, "{0}+{1}", modifiers.Replace(',', '+'), key);
-            return combinedModifierKey;
+            return string.Format(CultureInfo.CurrentCulture, "{0}+{1}", modifiers.Replace(',', '+'), key);
         }
 
         private static string GetGestureValueForModifier(string modifiers)
