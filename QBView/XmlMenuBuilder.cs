@@ -609,15 +609,15 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                     {
                         // The part before the last '.' is the type name
                         // The part after the last '.' is the property name
-                        string namespaceName = enabledConditional.Substring(0, lastIndexOfDot);
-                        string dotName = enabledConditional.Substring(lastIndexOfDot + 1, enabledConditional.Length - lastIndexOfDot - 1);
+                        string typeName = enabledConditional.Substring(0, lastIndexOfDot);
+                        string propertyName = enabledConditional.Substring(lastIndexOfDot + 1, enabledConditional.Length - lastIndexOfDot - 1);
 
                         Assembly a = Assembly.LoadFrom(dllReference);
-                        Type t = a.GetType(namespaceName);
+                        Type t = a.GetType(typeName);
 
                         if (t != null)
                         {
-                            PropertyInfo propertyInfo = t.GetProperty(dotName);
+                            PropertyInfo propertyInfo = t.GetProperty(propertyName);
                             if (propertyInfo != null)
                             {
                                 // The first argument is ignored for static properties, so only
