@@ -60,8 +60,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
         public Menu GetMainMenu()
         {
             // With no builder for the configured type the menu is empty, as with no menu file.
-            Menu Menues = MenuBuilder?.GetMainMenu() ?? new Menu();
-            return Menues;
+            return MenuBuilder?.GetMainMenu() ?? new Menu();
 
         }
 
