@@ -746,8 +746,8 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                             var authListener = new QBAuthListener();
                             var response = await OAuthHandler.PerformOAuth2Hydration(UserInfo.GetRealmId(), authListener);
 
-                            var cResponse = response.Item1;
-                            var dResponse = response.Item2;
+                            var cookies = response.Item1;
+                            var statusResponse = response.Item2;
                             var qboVersion = response.Item3;
                             var ex = response.Item4;
                             if(ex != null)
@@ -765,17 +765,17 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                                 {
                                     logService.Error("WindowManager::ShowLoginWindow(), QBO Version change, Cache clear request failed");
                                 }
-                                UpdateDBMessage msg2 = new UpdateDBMessage("QBOVersion");
-                                this.UpdateDBMessageHandler(msg2);
+                                UpdateDBMessage updateDBmsg = new UpdateDBMessage("QBOVersion");
+                                this.UpdateDBMessageHandler(updateDBmsg);
                             }
 
                             // A successful hydration launches the browser using the cookies in the
                             // first response. A failed status shows the mapped message and drops
                             // the stay-signed-in data. No status response at all is treated as a
                             // sign-out.
-                            if (dResponse != null && dResponse.IsStatusCodeSuccess)
+                            if (statusResponse != null && statusResponse.IsStatusCodeSuccess)
                             {
-                                _msg = new LoginMessage(cResponse);
+                                _msg = new LoginMessage(cookies);
                                 LaunchCefBrowserWorkflow();
 
                                 //track Auto-Login attempts
@@ -807,9 +807,9 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                                 props.Add(QBDAnalyticsEvent.SEGMENT_IS_ADMIN_USER, isAdmin);
                                 QBAnalyticsWebTracker.Instance.TrackEvent(QBDAnalyticsEvent.CATEGORY_LOGIN, QBDAnalyticsEvent.ACTION_LOGINSUCCESSFUL, props);
                             }
-                            else if (dResponse != null)
+                            else if (statusResponse != null)
                             {
-                                string messagedetail = OAuthHandler.GetMessagedetailForResponseStatus(dResponse);
+                                string messagedetail = OAuthHandler.GetMessagedetailForResponseStatus(statusResponse);
 
                                 if (String.IsNullOrEmpty(messagedetail))
                                 {
@@ -2839,12 +2839,12 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                 {                   
                     isHoldShiftKeyPressed = true;
                 }
-                bool refrestDemoComapny = false;
+                bool isAltKeyPressed = false;
                 if(System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.RightAlt)|| System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftAlt))
                 {
-                    refrestDemoComapny = true;
+                    isAltKeyPressed = true;
                 }
-                _cefLaunch.Refresh(isHoldShiftKeyPressed, isCtrlRPressed, refrestDemoComapny);
+                _cefLaunch.Refresh(isHoldShiftKeyPressed, isCtrlRPressed, isAltKeyPressed);
                
             }
         }
@@ -3267,11 +3267,11 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                 window.Closing += this.OnChildWindowClosing;
                 window.SizeChanged += this.OnChildWindowResize;
                 window.SourceInitialized += this.OnSourceInitialized;
-                ChildWindowViewModel mainContext = null;
-                mainContext = (ChildWindowViewModel)window.DataContext; 
-                if (mainContext != null)
+                ChildWindowViewModel childContext = null;
+                childContext = (ChildWindowViewModel)window.DataContext; 
+                if (childContext != null)
                 {
-                    mainContext.CurrentUrl = theUrl;
+                    childContext.CurrentUrl = theUrl;
                 }
 
                 // Should call this show() once before browser launch
@@ -3589,9 +3589,9 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                     }
                 }
             }
-            catch (Exception arg)
+            catch (Exception ex)
             {
-                this.logService.Error("DBUpdateManager::OnTaskCompletion - Exception: " + arg);
+                this.logService.Error("DBUpdateManager::OnTaskCompletion - Exception: " + ex);
             }
         }
 
@@ -3760,12 +3760,12 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
             {
                 try
                 {
-                    string newrelicprefValue = "false";
+                    string preferenceValue = "false";
                     if (UserInfo.OpenInNewWindowPreference)
                     {
-                        newrelicprefValue = "true";
+                        preferenceValue = "true";
                     }
-                    this.UpdateNameValuePair(UserInfo.GetUserName(), "SYSREALMID", "OpenInNewWindowPreference", newrelicprefValue);
+                    this.UpdateNameValuePair(UserInfo.GetUserName(), "SYSREALMID", "OpenInNewWindowPreference", preferenceValue);
                 }
                 catch (Exception ex)
                 {
