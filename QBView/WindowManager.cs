@@ -442,7 +442,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                 DisposeRehydrationWindow();
                 this._windows.Clear();
                
-                string realmId = (string)msg.RealmId;
+                string realmId = msg.RealmId;
                 this._cefLaunch.SwitchCompany(UserInfo.GetRealmBaseUrl(realmId), realmId, msg.SwitchURL);
                 _messageProvider.Notify(new ToolbarMessage("refresh_toolbar"));
                 var companySelectedMsg = new MenuUpdateMessage("CompanySelectionChange", realmId);
@@ -1579,7 +1579,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
                 }
             }
 
-            this._windows.Add((IWindow)childWindow);
+            this._windows.Add(childWindow);
             childWindow.Show();
 
             string url = msg.Message as string;
@@ -3282,7 +3282,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
 
                 // Hide the window
                 window.Hide();
-                this._windows.Add((IWindow)window);
+                this._windows.Add(window);
             }
             catch (Exception ex)
             {
