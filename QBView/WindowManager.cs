@@ -3600,8 +3600,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
             if (msg != null)
             {
                 string messageName = (string)msg.Message;
-                string text = messageName;
-                switch (text)
+                switch (messageName)
                 {
                     case "QBOVersion":
                         {
@@ -4161,12 +4160,11 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
             if (msg != null)
             {
                 string messageName = msg.MessageName;
-                string text = messageName;
-                if (text != null)
+                if (messageName != null)
                 {
                     #region Get Stored Values
 
-                    if (text == "OpenInNewWindowPreference")
+                    if (messageName == "OpenInNewWindowPreference")
                     {
                         this.GetOpenInNewWindowPreference(msg.UserName, msg.RealmID);
                         return;
@@ -4203,8 +4201,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
         /// </summary>
         private void GetOpenInNewWindowPreference(string username, string realmId)
         {
-            string storedOpenInNewWindow = "OpenInNewWindowPreference";
-            string openInNewWindow = this.GetInitialValueFromDB(username, realmId, storedOpenInNewWindow);
+            string openInNewWindow = this.GetInitialValueFromDB(username, realmId, "OpenInNewWindowPreference");
             if (string.IsNullOrEmpty(openInNewWindow) || "true".Equals(openInNewWindow))
             {
                 // Make it on by default
