@@ -480,7 +480,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
         private void QBOTrowserActionMessageHandler(QBOTrowserActionMessage msg)
         {
             // A value of -1 means no menu action, and the message is passed on to the browser.
-            if (-1 != (int)msg.menuAction)
+            if (QBOTrowserActionMessage.MenuAction.NONE != msg.menuAction)
             {
                 PerformMenuChangesOnTrowserAction(msg);
             }
@@ -2925,7 +2925,7 @@ namespace Intuit.FenriVex.QBOWinClient.QBView
             key = ((char)(int)wParam).ToString();
             // When the key reported is Control itself (0x11 is 17), the character is taken from
             // lParam instead, unless lParam is also 17.
-            if ((int)wParam == VK_CONTROL && (int)lParam != 17)
+            if ((int)wParam == VK_CONTROL && (int)lParam != VK_CONTROL)
             {
                 key = ((char)(int)lParam).ToString();
             }
